@@ -91,5 +91,12 @@ namespace TransferLibrary
         }
 
         #endregion //IAdvancedRow Members
+
+        /// <summary>
+        /// Called when the row is put into a list; derived rows set themselves up there.
+        /// </summary>
+        protected virtual void SetupRow(AdvancedList<T> list)
+        {
+        }
     }
 }

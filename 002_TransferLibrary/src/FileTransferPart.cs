@@ -1,5 +1,5 @@
 using System.IO;
-using HttpMessage;
+using static TransferLibrary.HttpMessage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -492,7 +492,7 @@ namespace TransferLibrary
                         }
                         else if (response.ContentLength < bytesLeft && bytesLeft != null)
                         {
-                            throw new TransferException(string.Format("Short data (expected bytes {0}, current bytes {1})", bytesLeft, response.ContentLength), response: response);
+                            throw new TransferException(string.Format("Short data (expected bytes {0}, current bytes {1})", bytesLeft, response.ContentLength), httpResponse: response);
                         }
                     }
 
@@ -565,7 +565,7 @@ namespace TransferLibrary
             private void OnTimeouted()
             {
                 Log.WriteLine(LogType.NetworkStream, this, "Timeouted...");
-                Transfer.StopOnError(new TransferException("Timeout", exceptionReason: KnownExceptionReason.ConnectionError, serverUrl: new Uri(Transfer.ServerUrl)));
+                Transfer.StopOnError(new TransferException("Timeout", reason: KnownExceptionReason.ConnectionError, url: new Uri(Transfer.ServerUrl)));
             }
 
             private void HandleWebException(WebException exc)
@@ -633,7 +633,7 @@ namespace TransferLibrary
                 long expectedPos = DataPositionToFilePosition(StartAt + totalBytes);
                 if (pos != expectedPos)
                 {
-                    throw new TransferException(string.Format("Invalid file position, extra bytes: {0}!", pos - expectedPos), transfer: Transfer, fileEnded: true);
+                    throw new TransferException(string.Format("Invalid file position, extra bytes: {0}!", pos - expectedPos), transfer: Transfer, isPermanent: true);
                 }
 
                 // The server can send more than the part needs; the excess past Length is dropped.
@@ -652,7 +652,7 @@ namespace TransferLibrary
                     // next block still lines up with the progress count.
                     if (newPos != (pos + bytes - (int)overlap))
                     {
-                        throw new TransferException("Invalid file position after write operation!", transfer: Transfer, fileEnded: true);
+                        throw new TransferException("Invalid file position after write operation!", transfer: Transfer, isPermanent: true);
                     }
                 }
 

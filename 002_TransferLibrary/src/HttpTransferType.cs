@@ -12,6 +12,7 @@ namespace TransferLibrary
         /// carry it inside.
         /// </summary>
         Binary,
-        Xml
+        Xml,
+        HttpWebRequest
     }
 }

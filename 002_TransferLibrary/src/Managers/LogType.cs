@@ -13,6 +13,7 @@ namespace TransferLibrary.Managers
         WebServices,
         PartFiles,
         NetworkStream,
-        ProcessManagement
+        ProcessManagement,
+        Debug
     }
 }

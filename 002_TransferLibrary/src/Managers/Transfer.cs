@@ -378,8 +378,8 @@ namespace TransferLibrary.Managers {
             if (nextStep != null) {
                 nextStep.Finished += (s, e) => OnCurrentStepFinished();
 
-                nextStep.RunAsync();
                 this.currentStep = nextStep;
+                nextStep.RunAsync();
                 Measure.CheckMeasureStartStop();
             }
             else {
@@ -508,7 +508,7 @@ namespace TransferLibrary.Managers {
             }
 
             protected override FileTransferPart CreatePart(long startAt, long? length, long finishedBytes) {
-                return new FileTransferPart.Download(this, startAt, length, null, new FileTransferProgress(FileTransferPartState.Queued, length ?? 0, 0));
+                return new FileTransferPart.Download(this, startAt, length, null, new FileTransferProgress(FileTransferPartState.Stopped, length ?? 0, 0));
             }
 
             #region Creating the actual splits
@@ -578,7 +578,7 @@ namespace TransferLibrary.Managers {
 
 
             protected override FileTransferPart CreatePart(long startAt, long? length, long finishedBytes) {
-                return new FileTransferPart.Upload(this, startAt, length, new FileTransferProgress(FileTransferPartState.Queued, length ?? 0, finishedBytes));
+                return new FileTransferPart.Upload(this, startAt, length, new FileTransferProgress(FileTransferPartState.Stopped, length ?? 0, finishedBytes));
             }
         }
         #endregion

@@ -39,7 +39,7 @@ namespace TransferLibrary.Steps.Download
                     // find next file part
                     long pos = fsOut.Position;
                     FileTransferPart.Download part =
-                         Transfer.Parts.FirstOrDefault(p => p.StartAt <= pos && p.StartAt + p.Length.Value > pos);
+                         (FileTransferPart.Download)Transfer.Parts.FirstOrDefault(p => p.StartAt <= pos && p.StartAt + p.Length.Value > pos);
                     if (part == null)
                         throw new ApplicationException("Cannot find part at position " + pos + "!");
 

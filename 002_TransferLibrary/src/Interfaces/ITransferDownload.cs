@@ -1,0 +1,9 @@
+namespace TransferLibrary.Interfaces
+{
+    /// <summary>
+    /// Download extended interface
+    /// </summary>
+    public interface ITransferDownload : ITransfer
+    {
+    }
+}

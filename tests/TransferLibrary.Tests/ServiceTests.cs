@@ -1,0 +1,192 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml;
+using FileServiceStub;
+using TransferLibrary.Interfaces;
+using TransferLibrary.Managers;
+using Xunit;
+
+namespace TransferLibrary.Tests
+{
+    /// <summary>
+    /// The library's jobs against the stand-in of the file service on this machine.
+    /// </summary>
+    public class ServiceTests : IDisposable
+    {
+        const long Credit = 10000000;
+        readonly string data = TestEnv.NewFolder();
+        readonly string local = TestEnv.NewFolder();
+        readonly Account user = new Account("user", "secret", Credit);
+        readonly FileService service;
+
+        public ServiceTests()
+        {
+            TestEnv.Init();
+            service = new FileService(0, data, user);
+            service.Start();
+            SupportWebServices.BaseUrl = service.BaseUrl;
+            FileTransferManager.Login = "user";
+            FileTransferManager.Password = "secret";
+        }
+
+        public void Dispose()
+        {
+            service.Stop();
+        }
+
+        /// <summary>
+        /// Puts a file on the service and gives its basic link, as the service's search lists it.
+        /// </summary>
+        string Place(string name, byte[] bytes)
+        {
+            File.WriteAllBytes(Path.Combine(data, name), bytes);
+            var query = new HttpPostBodyBuilder.UrlEncoded();
+            query.AddParameter("vyraz", name);
+            query.AddParameter("typ_sb", "---");
+            query.AddParameter("page", "1");
+            using (var response = FileTransferManager.SyncWebRequest(SupportWebServices.MapPath("mulup/list.php"), null, query.PrepareRequestData("POST", false)))
+                return FileTransferManager.ReadXmlStream(response.Stream).SelectSingleNode("/new_up/soubor/hypertext").InnerText;
+        }
+
+        static void RunToEnd(ITransfer transfer)
+        {
+            transfer.DesiredState = FileTransferDesiredState.Run;
+            TestEnv.WaitFor(() => transfer.DesiredState == FileTransferDesiredState.Completed, transfer);
+        }
+
+        [Fact]
+        public void DownloadInSeveralPartsTakesCreditAndLeavesNoPartFiles()
+        {
+            var bytes = TestEnv.RandomBytes(1000000);
+            var link = Place("movie.avi", bytes);
+            var target = Path.Combine(local, "movie.avi");
+
+            var transfer = TestEnv.NewManager().AddDownload(link, target, 3, null, null);
+            RunToEnd(transfer);
+
+            Assert.Equal(3, transfer.PartCount);
+            Assert.Equal(bytes, File.ReadAllBytes(target));
+            Assert.Empty(Directory.GetFiles(local, "*.part*"));
+            // The parts came over a profi link, so the credit fell by at least the file's size.
+            Assert.NotNull(transfer.ServerKey);
+            var credit = long.Parse(FileTransfer.GetUserState().SelectSingleNode("/new_up/kredit").InnerText);
+            Assert.Equal(user.Credit, credit);
+            Assert.InRange(Credit - credit, bytes.Length, 2 * bytes.Length);
+        }
+
+        /// <summary>
+        /// Runs a download for a while and stops it; its part files are closed, as when the
+        /// program ends.
+        /// </summary>
+        ITransfer StartAndStop(string link, string target)
+        {
+            var first = TestEnv.NewManager(maxDownloadSpeed: 250000).AddDownload(link, target, 3, null, null);
+            first.DesiredState = FileTransferDesiredState.Run;
+            TestEnv.WaitFor(() => first.BytesCompleted > 200000, first);
+            first.DesiredState = FileTransferDesiredState.Stop;
+            TestEnv.WaitFor(() => first.GetProgress().State == "Paused", first);
+            foreach (FileTransferPart.Download part in ((Transfer)first).Parts)
+                if (part.IsClientStreamOpened) part.ClientStream.Close();
+            return first;
+        }
+
+        [Fact]
+        public void StoppedDownloadIsTakenUpByANewManagerFromItsPartFiles()
+        {
+            var bytes = TestEnv.RandomBytes(1000000, 2);
+            var link = Place("film.mkv", bytes);
+            var target = Path.Combine(local, "film.mkv");
+            var first = StartAndStop(link, target);
+            string url = first.ServerUrl;
+            var key = first.ServerKey;
+            long done = first.BytesCompleted;
+            Assert.NotEmpty(Directory.GetFiles(local, "film.mkv.part*"));
+
+            var second = TestEnv.NewManager().AddDownload(url, target, 3, key, null);
+            Assert.Equal(done, second.BytesCompleted);
+            RunToEnd(second);
+
+            Assert.Equal(bytes, File.ReadAllBytes(target));
+        }
+
+        [Fact]
+        public void UploadInSeveralPartsEndsWithItsLinkSavedAndMailed()
+        {
+            var bytes = TestEnv.RandomBytes(700000, 3);
+            var path = Path.Combine(local, "song.mp3");
+            File.WriteAllBytes(path, bytes);
+            FileTransferManager.UploadSaveFile = Path.Combine(local, "links.txt");
+            FileTransferManager.UploadSendEmail = "friend@example.com";
+
+            var upload = TestEnv.NewManager().AddUpload(path, "my song", 3, null, null);
+            RunToEnd(upload);
+
+            Assert.Equal(3, upload.PartCount);
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(data, "song.mp3")));
+            Assert.StartsWith(service.BaseUrl + "soubor/", upload.DownloadUrl);
+            Assert.Equal(new[] { "[my song]", upload.DownloadUrl, "" }, File.ReadAllLines(FileTransferManager.UploadSaveFile));
+            var mail = File.ReadAllText(Path.Combine(data, ".mail.txt"));
+            Assert.Contains("friend@example.com", mail);
+            Assert.Contains(upload.DownloadUrl, mail);
+            Assert.Contains("my song", mail);
+        }
+
+        [Fact]
+        public void UserStateListsStartedDownloadsAndAWrongPasswordIsRefused()
+        {
+            var link = Place("book.pdf", TestEnv.RandomBytes(1000));
+            FileTransfer.EnsureLoggedIn();
+            // A download started on the basic link by the logged-in user, as from the service's pages.
+            var conn = HttpConnection.Create(HttpTransferType.HttpWebRequest);
+            conn.CookieContainer = FileTransferManager.Cookies;
+            FileTransferManager.SyncWebRequest(link, conn).Dispose();
+
+            var state = FileTransfer.GetUserState();
+            Assert.Equal(Credit.ToString(), state.SelectSingleNode("/new_up/kredit").InnerText);
+            var started = state.SelectSingleNode("/new_up/soubor");
+            Assert.Equal("book.pdf", started.SelectSingleNode("nazev").InnerText);
+            Assert.Equal(link, started.SelectSingleNode("odkaz").InnerText);
+
+            FileTransferManager.Password = "wrong";
+            Assert.Throws<WebException>(() => FileTransfer.GetUserState());
+        }
+
+        [Fact]
+        public void FileThatIsGoneStopsTheTransferWithoutRetry()
+        {
+            var url = Place("old.zip", TestEnv.RandomBytes(1000));
+            var manager = TestEnv.NewManager();
+            manager.ProfiLinks.EnsureProfiLink(ref url);
+            File.Delete(Path.Combine(data, "old.zip"));
+
+            var transfer = manager.AddDownload(url, Path.Combine(local, "old.zip"), 1, null, null);
+            transfer.DesiredState = FileTransferDesiredState.Run;
+            TestEnv.WaitFor(() => transfer.DesiredState == FileTransferDesiredState.Stop, transfer);
+            System.Threading.Thread.Sleep(2500);
+
+            Assert.Equal(FileTransferDesiredState.Stop, transfer.DesiredState);
+            Assert.Equal("Error: File not found", transfer.GetProgress().State);
+        }
+
+        [Fact]
+        public void ErrorThatCanBeRetriedWaitsAndThenFinishes()
+        {
+            FileTransferManager.RetryAfterSeconds = 2;
+            var bytes = TestEnv.RandomBytes(300000, 4);
+            var link = Place("clip.mp4", bytes);
+            var target = Path.Combine(local, "clip.mp4");
+            service.Stop();
+
+            var transfer = TestEnv.NewManager().AddDownload(link, target, 2, null, null);
+            transfer.DesiredState = FileTransferDesiredState.Run;
+            TestEnv.WaitFor(() => transfer.GetProgress().State.Contains("Retrying in"), transfer);
+            Assert.Equal(FileTransferDesiredState.Run, transfer.DesiredState);
+            service.Start();
+            TestEnv.WaitFor(() => transfer.DesiredState == FileTransferDesiredState.Completed, transfer);
+
+            Assert.Equal(bytes, File.ReadAllBytes(target));
+        }
+    }
+}
