@@ -130,7 +130,7 @@ namespace TransferLibrary
                 TransferErrorReason reason;
                 try
                 {
-                    reason = (TransferErrorReason)code;
+                    reason = Enum.IsDefined(typeof(TransferErrorReason), code) ? (TransferErrorReason)code : TransferErrorReason.Other;
                 }
                 catch
                 {

@@ -103,7 +103,25 @@ namespace TransferLibrary
         /// Sends the request and returns the response once its headers are read; the body is
         /// read from Response.Stream.
         /// </summary>
-        public abstract HttpMessage.Response Send(string url, HttpMessage.Request request);
+        public HttpMessage.Response Send(string url, HttpMessage.Request request)
+        {
+            ThrowIfDisposed();
+            if (request == null) request = new HttpMessage.Request(null, "GET");
+            var uri = ParseUrl(url);
+            try
+            {
+                return SendFollowingRedirects(uri, request);
+            }
+            catch (Exception exc) when (IsDisposed && !IsCanceled(exc))
+            {
+                throw CreateCanceledException(exc);
+            }
+        }
+
+        /// <summary>
+        /// Sends one request to uri with the method given, with the request's body or none.
+        /// </summary>
+        protected abstract HttpMessage.Response SendOnce(Uri uri, string method, HttpMessage.Request request, bool withBody);
 
         /// <summary>
         /// Closes every socket or request in progress; called once, by Dispose.
@@ -227,11 +245,11 @@ namespace TransferLibrary
         }
 
         /// <summary>
-        /// Sends with sendOnce(uri, method, withBody) and handles the result: an error status
+        /// Sends with SendOnce and handles the result: an error status
         /// throws a WebException (ProtocolError) carrying the response, a 3xx with Location raises
         /// Redirected and is followed with a GET (without body) when a handler set Proceed.
         /// </summary>
-        protected HttpMessage.Response SendFollowingRedirects(Uri uri, HttpMessage.Request request, Func<Uri, string, bool, HttpMessage.Response> sendOnce)
+        private HttpMessage.Response SendFollowingRedirects(Uri uri, HttpMessage.Request request)
         {
             string method = request.Method;
             bool withBody = true;
@@ -239,7 +257,7 @@ namespace TransferLibrary
             {
                 ThrowIfDisposed();
                 request.Uri = uri;
-                var response = sendOnce(uri, method, withBody);
+                var response = SendOnce(uri, method, request, withBody);
                 if (response.ResponseUri == null) response.ResponseUri = uri;
 
                 if ((int)response.StatusCode >= 400) throw CreateProtocolError(response);

@@ -18,22 +18,7 @@ namespace TransferLibrary
         private readonly List<HttpWebRequest> activeRequests = new List<HttpWebRequest>();
         private readonly List<HttpWebResponse> activeResponses = new List<HttpWebResponse>();
 
-        public override HttpMessage.Response Send(string url, HttpMessage.Request request)
-        {
-            ThrowIfDisposed();
-            if (request == null) request = new HttpMessage.Request(null, "GET");
-            var uri = ParseUrl(url);
-            try
-            {
-                return SendFollowingRedirects(uri, request, (target, method, withBody) => SendOnce(target, method, request, withBody));
-            }
-            catch (Exception exc) when (IsDisposed && !IsCanceled(exc))
-            {
-                throw CreateCanceledException(exc);
-            }
-        }
-
-        private HttpMessage.Response SendOnce(Uri uri, string method, HttpMessage.Request request, bool withBody)
+        protected override HttpMessage.Response SendOnce(Uri uri, string method, HttpMessage.Request request, bool withBody)
         {
             var webRequest = (HttpWebRequest)WebRequest.Create(uri);
             lock (activeSync)
