@@ -23,7 +23,7 @@ namespace TranferManager
 
         public Form1(IManager manager)
         {
-            Log.WriteLine(LogType.Info, "Starting main form!");
+            Log.WriteLine(LogType.Gui, "Starting main form!");
             this.manager = manager;
 
             Program.MainForm = this;

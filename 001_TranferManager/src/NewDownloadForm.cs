@@ -243,7 +243,7 @@ namespace TranferManager
 
                     // Stáhnout
                     tr = this.manager.AddDownload(url, saveAs, (int)partCountBox.Value, null, null);
-                    tr.DesiredState = FileTransferDesiredState.Completed;
+                    tr.DesiredState = FileTransferDesiredState.Run;
                 }
                 else if (tabCtrl.SelectedTab == tabMultiplePage)
                 {
@@ -273,7 +273,7 @@ namespace TranferManager
 						// Passes the server id as the key so the transfer is tied to the earlier
 						// started download.
 						tr = manager.AddDownload(item.Url, defaultPath, manager.Config.MaxThreadsPerFile * 2, new ServerFileKey(item.Id, null), null);
-                        tr.DesiredState = FileTransferDesiredState.Completed;
+                        tr.DesiredState = FileTransferDesiredState.Run;
 
                         count++;
                     }
@@ -329,7 +329,7 @@ namespace TranferManager
                         return false;
 
                     ITransferDownload tr = manager.AddDownload(url, saveAs, manager.Config.MaxThreadsPerFile * 2, null, null);
-                    tr.DesiredState = FileTransferDesiredState.Completed;
+                    tr.DesiredState = FileTransferDesiredState.Run;
 
                     count++;
                 }

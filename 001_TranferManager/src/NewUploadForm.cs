@@ -53,7 +53,7 @@ namespace TranferManager
                 else
                 {
                     ITransferUpload up = manager.AddUpload(filePathBox.Text, descriptionBox.Text, (int)partCountBox.Value, null, null);
-                    up.DesiredState = TransferLibrary.FileTransferDesiredState.Running;
+                    up.DesiredState = TransferLibrary.FileTransferDesiredState.Run;
                     // Setting DialogResult closes the modal dialog. The error branches return
                     // without setting it, so the dialog stays open for correction.
                     this.DialogResult = DialogResult.OK;
@@ -79,7 +79,7 @@ namespace TranferManager
                     }
 
                     ITransferUpload up = manager.AddUpload(path, multiDescrBox.Text, (int)GetPrefferedPartCount(path), null, null);
-                    up.DesiredState = TransferLibrary.FileTransferDesiredState.Running;
+                    up.DesiredState = TransferLibrary.FileTransferDesiredState.Run;
                 }
                 
                 this.DialogResult = DialogResult.OK;

@@ -14,6 +14,7 @@ using TranferManager.Properties;
 using TranferManager.UI;
 using TransferLibrary;
 using TransferLibrary.Interfaces;
+using Managers = TransferLibrary.Managers;
 using System.Deployment.Application;
 
 namespace TranferManager

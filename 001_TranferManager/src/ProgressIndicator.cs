@@ -56,7 +56,7 @@ namespace TranferManager
                         var st = pt.State;
                         // Parts that are still connecting are drawn darker than parts that are
                         // transferring.
-                        if (st == FileTransferPartState.Connecting) pen = Brushes.Navy; else pen = Brushes.Blue;
+                        if (st == FileTransferPartState.Starting) pen = Brushes.Navy; else pen = Brushes.Blue;
                         var absDiffStart = (int)(pos / widthRatio);
                         var absDiffEnd = (int)((pos + pt.Weight) / widthRatio);
                         // Parts narrower than one pixel are skipped, but their weight still

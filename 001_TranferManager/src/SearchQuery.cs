@@ -51,7 +51,7 @@ namespace TranferManager
 				httpData.AddParameter("typ_sb", FileType);
 				httpData.AddParameter("page", pageFrom.ToString());
 				HttpMessage.Request req = httpData.PrepareRequestData("POST", false);
-				HttpConnection conn = HttpConnection.Create(HttpTransferType.WebRequest);
+				HttpConnection conn = HttpConnection.Create(HttpTransferType.HttpWebRequest);
 				conn.CookieContainer = FileTransferManager.Cookies;
 				// Set just before sending and cleared only in Data_Response, so at most one
 				// request is in flight.

@@ -47,7 +47,7 @@ namespace TranferManager.UI
 				{
 					case FileTransferDesiredState.Run: return Properties.Resources.tr_run;
 					case FileTransferDesiredState.Stop: return Properties.Resources.tr_stop;
-					case FileTransferDesiredState.Done: return Properties.Resources.tr_done;
+					case FileTransferDesiredState.Completed: return Properties.Resources.tr_done;
 					default: return null;
 				}
 			});
@@ -181,8 +181,8 @@ namespace TranferManager.UI
 						row.Selected = true;
 					}
 					var uniTransfer = (selectedTransfers.Length == 1) ? selectedTransfers[0] : null;
-					gridCtxMenuItemShowURL.Visible = uniTransfer != null && uniTransfer.Type == FileTransferType.Upload && uniTransfer.DesiredState == FileTransferDesiredState.Done;
-					gridCtxMenuItemOpen.Visible = uniTransfer != null && ((uniTransfer.Type == FileTransferType.Download && uniTransfer.DesiredState == FileTransferDesiredState.Done) || uniTransfer.Type == FileTransferType.Upload);
+					gridCtxMenuItemShowURL.Visible = uniTransfer != null && uniTransfer.Type == FileTransferType.Upload && uniTransfer.DesiredState == FileTransferDesiredState.Completed;
+					gridCtxMenuItemOpen.Visible = uniTransfer != null && ((uniTransfer.Type == FileTransferType.Download && uniTransfer.DesiredState == FileTransferDesiredState.Completed) || uniTransfer.Type == FileTransferType.Upload);
 					// With several rows selected, every priority held by any of them is checked.
 					gridCtxMenuItemH2.Checked = selectedTransfers.Any(t => t.Priority == 2);
 					gridCtxMenuItemH1.Checked = selectedTransfers.Any(t => t.Priority == 1);
@@ -263,7 +263,9 @@ namespace TranferManager.UI
 		{
 			// Rebuilt from the grid on every change; the array is replaced, not mutated, so
 			// earlier references keep the old selection.
-			selectedTransfers = grid.SelectedRows.OfType<DataGridViewRow>().Select(r => GetRowData(r)).ToArray();
+			// Skips a row whose item is already gone: Mono changes the selection while a removal
+			// is still being passed to the grid, and a throw here would stop the grid dropping the row.
+			selectedTransfers = grid.SelectedRows.OfType<DataGridViewRow>().Where(r => r.DataBoundItem != null).Select(r => GetRowData(r)).ToArray();
 
 			var sch = SelectionChanged;
 			if (sch != null) sch(this, EventArgs.Empty);
@@ -291,10 +293,10 @@ namespace TranferManager.UI
 				switch (transfer.Type)
 				{
 					case FileTransferType.Download:
-						if (transfer.DesiredState != FileTransferDesiredState.Done) return null;
+						if (transfer.DesiredState != FileTransferDesiredState.Completed) return null;
 						return () => OpenFile(transfer);
 					case FileTransferType.Upload:
-						if (transfer.DesiredState != FileTransferDesiredState.Done) return null;
+						if (transfer.DesiredState != FileTransferDesiredState.Completed) return null;
 						return () => ShowURL((ITransferUpload)transfer);
 				}
 			}
@@ -361,6 +363,10 @@ namespace TranferManager.UI
 			grid.Columns.Remove(col);
 			imgCol.Name = col.Name;
 			grid.Columns.Add(imgCol);
+
+			// The icon is already the formatted value; without this Mono's image cell passes the
+			// Bitmap to Convert.ChangeType and throws while painting.
+			grid.CellFormatting += (s, e) => { if (e.ColumnIndex == imgCol.Index && e.Value is Image) e.FormattingApplied = true; };
 
 			var textDescriptor = list.GetDescriptor(col.DataPropertyName);
 

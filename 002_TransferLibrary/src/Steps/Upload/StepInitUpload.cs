@@ -30,7 +30,7 @@ namespace TransferLibrary.Steps.Upload
         {
             using (FileStream fs = new FileStream(Transfer.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                if (Transfer.ServerKey == null)
+                if (Transfer.ServerKey == null || Transfer.ServerKey.ServerId == null)
                 {
                     // if file is going to be created firstly
                     ReportNewUpload(fs);
