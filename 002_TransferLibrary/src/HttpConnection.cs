@@ -18,21 +18,14 @@ namespace TransferLibrary
     public class HttpRedirectEventArgs : EventArgs
     {
         public HttpRedirectEventArgs(string redirectUrl)
-            : this(redirectUrl, HttpStatusCode.Found)
-        {
-        }
-
-        public HttpRedirectEventArgs(string redirectUrl, HttpStatusCode statusCode)
         {
             RedirectUrl = redirectUrl;
-            StatusCode = statusCode;
         }
 
         /// <summary>
         /// The absolute target of the redirect.
         /// </summary>
         public string RedirectUrl { get; private set; }
-        public HttpStatusCode StatusCode { get; private set; }
         public bool Proceed { get; set; }
     }
 
@@ -43,16 +36,10 @@ namespace TransferLibrary
     /// </summary>
     public abstract class HttpConnection : IDisposable
     {
-        /// <summary>
-        /// At most this many bytes of an error response body are kept for the WebException.
-        /// </summary>
-        protected const int ErrorBodyLimit = 1024 * 1024;
-
         private static Func<HttpTransferType, HttpConnection> factory;
 
         /// <summary>
-        /// Creates the connection for a transfer type. When null, HttpWebRequest gets an
-        /// HttpWebRequestConnection and every other type an HttpSocketConnection.
+        /// Creates the connection for a transfer type (set by Program.Main).
         /// </summary>
         public static Func<HttpTransferType, HttpConnection> Factory
         {
@@ -62,35 +49,17 @@ namespace TransferLibrary
 
         public static HttpConnection Create(HttpTransferType type)
         {
-            var f = Factory ?? DefaultFactory;
-            var connection = f(type);
-            if (connection == null) throw new InvalidOperationException("HttpConnection.Factory returned no connection for " + type);
-            return connection;
-        }
-
-        private static HttpConnection DefaultFactory(HttpTransferType type)
-        {
-            return type == HttpTransferType.HttpWebRequest ? (HttpConnection)new HttpWebRequestConnection() : new HttpSocketConnection();
+            return Factory(type);
         }
 
         private readonly object pendingSync = new object();
         private readonly List<SendAsyncResult> pending = new List<SendAsyncResult>();
         private volatile bool disposed;
 
-        protected HttpConnection()
-        {
-            MaxRedirections = 10;
-        }
-
         /// <summary>
         /// Cookies sent with requests and filled from Set-Cookie; null means no cookies.
         /// </summary>
         public CookieContainer CookieContainer { get; set; }
-
-        /// <summary>
-        /// How many redirects one Send follows at most (only those a handler let proceed).
-        /// </summary>
-        public int MaxRedirections { get; set; }
 
         public bool IsDisposed
         {
@@ -253,7 +222,7 @@ namespace TransferLibrary
         {
             string method = request.Method;
             bool withBody = true;
-            for (int redirects = 0; ; redirects++)
+            while (true)
             {
                 ThrowIfDisposed();
                 request.Uri = uri;
@@ -265,7 +234,7 @@ namespace TransferLibrary
                 var target = GetRedirectTarget(uri, response);
                 if (target == null) return response;
 
-                var args = new HttpRedirectEventArgs(target.AbsoluteUri, response.StatusCode);
+                var args = new HttpRedirectEventArgs(target.AbsoluteUri);
                 try
                 {
                     var handler = Redirected;
@@ -280,10 +249,6 @@ namespace TransferLibrary
                 if (!args.Proceed) return response;
 
                 response.Dispose();
-                if (redirects >= MaxRedirections)
-                {
-                    throw new WebException("Too many automatic redirections were attempted.", null, WebExceptionStatus.ProtocolError, null);
-                }
                 Log.WriteLine(LogType.NetworkStream, "Following redirect to {0}", target.AbsoluteUri);
                 uri = target;
                 method = "GET";
@@ -308,14 +273,13 @@ namespace TransferLibrary
         }
 
         /// <summary>
-        /// A WebException like HttpWebRequest's for an error status. The body is kept in memory
-        /// (up to ErrorBodyLimit) and the connection closed; Response is an HttpMessageWebResponse.
+        /// A WebException like HttpWebRequest's for an error status; the response is closed.
         /// </summary>
         protected static WebException CreateProtocolError(HttpMessage.Response response)
         {
-            response.BufferBody(ErrorBodyLimit);
+            response.Dispose();
             var message = string.Format(CultureInfo.InvariantCulture, "The remote server returned an error: ({0}) {1}.", (int)response.StatusCode, response.StatusDescription);
-            return new WebException(message, null, WebExceptionStatus.ProtocolError, new HttpMessageWebResponse(response));
+            return new WebException(message, null, WebExceptionStatus.ProtocolError, null);
         }
 
         /// <summary>
@@ -406,87 +370,6 @@ namespace TransferLibrary
                 if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
                 return response;
             }
-        }
-    }
-
-    /// <summary>
-    /// Carries an HttpMessage.Response in WebException.Response, for error statuses.
-    /// </summary>
-    public class HttpMessageWebResponse : WebResponse
-    {
-        private WebHeaderCollection headers;
-
-        public HttpMessageWebResponse(HttpMessage.Response message)
-        {
-            if (message == null) throw new ArgumentNullException("message");
-            Message = message;
-        }
-
-        public HttpMessage.Response Message { get; private set; }
-
-        public HttpStatusCode StatusCode
-        {
-            get { return Message.StatusCode; }
-        }
-
-        public string StatusDescription
-        {
-            get { return Message.StatusDescription; }
-        }
-
-        public override long ContentLength
-        {
-            get { return Message.ContentLength; }
-            set { throw new NotSupportedException(); }
-        }
-
-        public override string ContentType
-        {
-            get { return Message.ContentType; }
-            set { throw new NotSupportedException(); }
-        }
-
-        public override Uri ResponseUri
-        {
-            get { return Message.ResponseUri; }
-        }
-
-        public override WebHeaderCollection Headers
-        {
-            get
-            {
-                if (headers == null)
-                {
-                    var collection = new WebHeaderCollection();
-                    foreach (var header in Message.Headers)
-                    {
-                        try
-                        {
-                            collection.Add(header.Key, header.Value);
-                        }
-                        catch (ArgumentException)
-                        {
-                        }
-                    }
-                    headers = collection;
-                }
-                return headers;
-            }
-        }
-
-        public override Stream GetResponseStream()
-        {
-            return Message.Stream;
-        }
-
-        public override void Close()
-        {
-            Message.Dispose();
-        }
-
-        public override string ToString()
-        {
-            return Message.ToString();
         }
     }
 }

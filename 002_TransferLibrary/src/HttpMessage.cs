@@ -295,39 +295,6 @@ namespace TransferLibrary
             }
 
             /// <summary>
-            /// Replaces the body by an in-memory copy of at most maxBytes and closes the original
-            /// body and connection. Read errors keep what was read so far.
-            /// </summary>
-            internal void BufferBody(int maxBytes)
-            {
-                var original = Stream;
-                var copy = new MemoryStream();
-                try
-                {
-                    var buffer = new byte[8192];
-                    int read;
-                    while (copy.Length < maxBytes && (read = original.Read(buffer, 0, (int)Math.Min(buffer.Length, maxBytes - copy.Length))) > 0)
-                    {
-                        copy.Write(buffer, 0, read);
-                    }
-                }
-                catch (Exception)
-                {
-                }
-                copy.Position = 0;
-                Stream = copy;
-                try
-                {
-                    original.Dispose();
-                    if (owner != null) owner.Dispose();
-                }
-                catch (Exception)
-                {
-                }
-                owner = null;
-            }
-
-            /// <summary>
             /// The status line and headers as text.
             /// </summary>
             public override string ToString()

@@ -5,9 +5,7 @@ namespace TransferLibrary
     using System.Globalization;
     using System.IO;
     using System.Net;
-    using System.Net.Security;
     using System.Net.Sockets;
-    using System.Security.Authentication;
     using System.Text;
     using TransferLibrary.Managers;
 
@@ -20,7 +18,6 @@ namespace TransferLibrary
     {
         private const int BodyBlockSize = 8192;
         private const int MaxHeaderLine = 64 * 1024;
-        private const int MaxHeaderLines = 500;
 
         private readonly object socketsSync = new object();
         private readonly List<Socket> sockets = new List<Socket>();
@@ -54,24 +51,6 @@ namespace TransferLibrary
             try
             {
                 stream = new NetworkStream(socket, false);
-                if (uri.Scheme == Uri.UriSchemeHttps)
-                {
-                    var ssl = new SslStream(stream, false);
-                    stream = ssl;
-                    try
-                    {
-                        ssl.AuthenticateAsClient(uri.DnsSafeHost, null, SslProtocols.Tls12 | SslProtocols.Tls11 | SslProtocols.Tls, true);
-                    }
-                    catch (AuthenticationException exc)
-                    {
-                        throw new WebException(exc.Message, exc, WebExceptionStatus.TrustFailure, null);
-                    }
-                    catch (IOException exc)
-                    {
-                        throw ToWebException(exc, WebExceptionStatus.SecureChannelFailure);
-                    }
-                }
-
                 try
                 {
                     var headerBytes = Encoding.UTF8.GetBytes(header);
@@ -210,9 +189,8 @@ namespace TransferLibrary
             var headers = new HttpMessage.HeaderCollection();
             string lastName = null;
             string lastValue = null;
-            for (int count = 0; ; count++)
+            while (true)
             {
-                if (count > MaxHeaderLines) throw new WebException("Too many response headers.", null, WebExceptionStatus.ServerProtocolViolation, null);
                 var line = reader.ReadLine(MaxHeaderLine);
                 if (line == null) throw new WebException("The connection closed inside the response headers.", null, WebExceptionStatus.ConnectionClosed, null);
                 if (line.Length == 0) break;
