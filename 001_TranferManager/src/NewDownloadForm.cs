@@ -105,7 +105,7 @@ namespace TranferManager
                                 // are needed here.
                                 request.AddRange(0, 10);
 
-                                using (HttpMessage.Response response = FileTransferManager.SyncWebRequest(fileName, connection, null))
+                                using (HttpMessage.Response response = FileTransferManager.SyncWebRequest(fileName, connection, request))
                                 {
                                     // parse header: Content-Disposition   attachment; filename="VIP.gif"
                                     string contdisp = response.Headers["Content-Disposition"];
@@ -486,7 +486,7 @@ namespace TranferManager
                 var fileId = file.Id;
                 // Files that already have a transfer are shown Indeterminate and stay that way
                 // through ItemCheck below.
-                if (existingDownloads.Any(tr => tr.ServerKey.ServerId == fileId))
+                if (existingDownloads.Any(tr => tr.ServerKey.TryGet(k => k.ServerId) == fileId))
                 {
                     downloadsToStart.SetItemCheckState(index, CheckState.Indeterminate);
                 }

@@ -461,7 +461,6 @@ namespace TransferLibrary
                 Log.WriteLine(LogType.NetworkStream, this, "OnResponse async {0}, ctrl {1}", RuntimeHelpers.GetHashCode(ar), RuntimeHelpers.GetHashCode(processState));
                 try
                 {
-                    UpdateProgress(FileTransferPartState.Progress);
                     Response response;
                     lock (connSync)
                     {
@@ -471,6 +470,7 @@ namespace TransferLibrary
                         // Cancelling here disarms the timeout for this request before reading
                         // starts.
                         processState.Cancel();
+                        UpdateProgress(FileTransferPartState.Progress);
 
                         response = conn.EndSend(ar);
                         readStream = new BandwidthControlledStream(response.Stream);

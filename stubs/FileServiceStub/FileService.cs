@@ -582,7 +582,7 @@ namespace FileServiceStub
             {
                 var hits = Scan().Select(n => (name: n, key: files[n], info: new FileInfo(Path.Combine(DataFolder, n))))
                     .Where(h => text.Length == 0 || h.name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 || h.key.Description.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
-                    .Where(h => h.info.Length >= minSize)
+                    .Where(h => h.info.Length >= minSize * 1024 * 1024)
                     .Where(h => anyType || string.Equals(Path.GetExtension(h.name).TrimStart('.'), type, StringComparison.OrdinalIgnoreCase));
                 hits = req.Field("dle_data") != null
                     ? hits.OrderByDescending(h => h.info.LastWriteTimeUtc).ThenBy(h => h.name, StringComparer.Ordinal)

@@ -14,6 +14,9 @@ namespace TransferLibrary.Managers
     {
         private long checkpointThreadInstance = 1;
         private readonly object checkpointSync = new object();
+        // The running flag is cleared as soon as a pass finds no new request, so a later request
+        // can queue a pass while one is still going; passes take this lock to run one at a time.
+        private readonly object passSync = new object();
         private bool isCheckpointRunning;
         private bool restartStartStopRequired;
 
@@ -99,41 +102,44 @@ namespace TransferLibrary.Managers
             var iteration = 0;
             var checkpointIteration = string.Format("Checkpoint {0}-{1}", GetType().Name, instanceId);
 
-            try
+            lock (passSync)
             {
-                var state = new CheckpointState(this);
-
-                while (state.RepeatRequested)
+                try
                 {
-                    var checkPointIteration = string.Format("{0}:{1}", checkpointIteration, iteration++);
+                    var state = new CheckpointState(this);
 
-                    state.OnRepeating();
+                    while (state.RepeatRequested)
+                    {
+                        var checkPointIteration = string.Format("{0}:{1}", checkpointIteration, iteration++);
 
-                    LogMessage("{0}: starting", checkPointIteration);
+                        state.OnRepeating();
 
-                    var runningItems = StartStopItems(state, checkPointIteration);
+                        LogMessage("{0}: starting", checkPointIteration);
 
-                    // A new request came in during the pass, so its partial result is dropped;
-                    // StartStopItems returns null in this case, so the result must not be touched
-                    // before this check.
-                    if (state.RepeatRequested)
-                        continue;
+                        var runningItems = StartStopItems(state, checkPointIteration);
 
-                    AllDone = runningItems.Count == 0;
+                        // A new request came in during the pass, so its partial result is dropped;
+                        // StartStopItems returns null in this case, so the result must not be touched
+                        // before this check.
+                        if (state.RepeatRequested)
+                            continue;
 
-                    UpdateTransferSpeed(runningItems);
-                    LogMessage("{0}: done ({1})", checkPointIteration, runningItems.Count);
+                        AllDone = runningItems.Count == 0;
+
+                        UpdateTransferSpeed(runningItems);
+                        LogMessage("{0}: done ({1})", checkPointIteration, runningItems.Count);
+                    }
                 }
-            }
-            catch (Exception exc)
-            {
-                // Clears the running flag so a later Checkpoint can queue a new pass; without it
-                // no pass would ever start again after an exception.
-                lock (checkpointSync)
-                    isCheckpointRunning = false;
+                catch (Exception exc)
+                {
+                    // Clears the running flag so a later Checkpoint can queue a new pass; without it
+                    // no pass would ever start again after an exception.
+                    lock (checkpointSync)
+                        isCheckpointRunning = false;
 
-                AllDone = false;
-                OnException(exc);
+                    AllDone = false;
+                    OnException(exc);
+                }
             }
         }
 

@@ -420,9 +420,9 @@ namespace TransferLibrary.Managers {
                     currentStep.Dispose();
                     currentStep = null;
                 }
-                if (DesiredState == FileTransferDesiredState.Remove) {
-                    this.Manager.RemoveTransfer(this);
-                }
+            }
+            if (DesiredState == FileTransferDesiredState.Remove) {
+                this.Manager.RemoveTransfer(this);
             }
             Manager.Checkpoint();
             Measure.CheckMeasureStartStop();
