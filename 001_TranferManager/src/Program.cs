@@ -123,18 +123,7 @@ namespace TranferManager
                 if (string.IsNullOrEmpty(DefaultFolder))
                     DefaultFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-                TransferLibrary.FileTransferManager.PartnerID = config.PartnerId;
-                TransferLibrary.FileTransferManager.UploadTermsAgreed = config.TermsAgreed;
-                TransferLibrary.FileTransferManager.UploadSaveFile = config.UploadSaveToFile;
-                TransferLibrary.FileTransferManager.UploadSendEmail = config.UploadSaveToEmail;
-                TransferLibrary.FileTransferManager.Login = config.Login;
-                TransferLibrary.FileTransferManager.Password = config.Password;
-                TransferLibrary.FileTransferManager.RetryAfterSeconds = config.RetrySeconds;
-                TransferLibrary.FileTransferManager.ConnectionTimeout = config.ConnTimeout;
-                // 225280 bytes is 220 × 1024, i.e. 220 KiB.
-                TransferLibrary.FileTransferManager.MinimumReasonablePartSize = 225280;
-
-                config.CopyTo(manager.Config);
+                ApplySettings(config, manager);
 
                 Application.Run(new Form1(manager));
 
@@ -146,6 +135,26 @@ namespace TranferManager
             {
                 Error(exc);
             }
+        }
+
+        /// <summary>
+        /// Hands the stored settings to the transfer library and the manager, at start-up and
+        /// when the settings window is confirmed.
+        /// </summary>
+        public static void ApplySettings(ConfigStore config, IManager manager)
+        {
+            TransferLibrary.FileTransferManager.PartnerID = config.PartnerId;
+            TransferLibrary.FileTransferManager.UploadTermsAgreed = config.TermsAgreed;
+            TransferLibrary.FileTransferManager.UploadSaveFile = config.UploadSaveToFile;
+            TransferLibrary.FileTransferManager.UploadSendEmail = config.UploadSaveToEmail;
+            TransferLibrary.FileTransferManager.Login = config.Login;
+            TransferLibrary.FileTransferManager.Password = config.Password;
+            TransferLibrary.FileTransferManager.RetryAfterSeconds = config.RetrySeconds;
+            TransferLibrary.FileTransferManager.ConnectionTimeout = config.ConnTimeout;
+            // 225280 bytes is 220 × 1024, i.e. 220 KiB.
+            TransferLibrary.FileTransferManager.MinimumReasonablePartSize = 225280;
+
+            config.CopyTo(manager.Config);
         }
 
         /// <summary>

@@ -218,15 +218,7 @@ namespace TranferManager
 
             // Handed over as Program.Main does at start-up.
             Program.DefaultFolder = folder ?? Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            FileTransferManager.PartnerID = config.PartnerId;
-            FileTransferManager.UploadTermsAgreed = config.TermsAgreed;
-            FileTransferManager.UploadSaveFile = config.UploadSaveToFile;
-            FileTransferManager.UploadSendEmail = config.UploadSaveToEmail;
-            FileTransferManager.Login = config.Login;
-            FileTransferManager.Password = config.Password;
-            FileTransferManager.RetryAfterSeconds = config.RetrySeconds;
-            FileTransferManager.ConnectionTimeout = config.ConnTimeout;
-            config.CopyTo(manager.Config);
+            Program.ApplySettings(config, manager);
 
             DialogResult = DialogResult.OK;
         }

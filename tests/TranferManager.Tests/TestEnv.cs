@@ -275,16 +275,7 @@ namespace TranferManager.Tests
 
             var manager = Services.GetManager();
             Priv.SetStatic("TranferManager.Program", "DefaultFolder", config.DefaultDownloadFolder ?? Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
-            FileTransferManager.PartnerID = config.PartnerId;
-            FileTransferManager.UploadTermsAgreed = config.TermsAgreed;
-            FileTransferManager.UploadSaveFile = config.UploadSaveToFile;
-            FileTransferManager.UploadSendEmail = config.UploadSaveToEmail;
-            FileTransferManager.Login = config.Login;
-            FileTransferManager.Password = config.Password;
-            FileTransferManager.RetryAfterSeconds = config.RetrySeconds;
-            FileTransferManager.ConnectionTimeout = config.ConnTimeout;
-            FileTransferManager.MinimumReasonablePartSize = 225280;
-            config.CopyTo(manager.Config);
+            Priv.Program.GetType("TranferManager.Program", true).GetMethod("ApplySettings").Invoke(null, new object[] { config, manager });
             managers.Add(manager);
             return manager;
         }
