@@ -17,6 +17,7 @@ namespace TranferManager
 
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
             this.notifyContextMenu = new System.Windows.Forms.ContextMenuStrip();
             this.showMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -39,6 +40,7 @@ namespace TranferManager
             this.groupBox3 = new System.Windows.Forms.GroupBox();
             this.actionAfterCombo = new System.Windows.Forms.ComboBox();
             this.notifyIcon1 = new System.Windows.Forms.NotifyIcon();
+            this.components.Add(this.notifyIcon1);
             this.plannerTimer = new System.Windows.Forms.Timer();
             this.totalStats = new TranferManager.UI.ProgressTotalControl();
             this.fileStats = new TranferManager.UI.ProgressFileControl();

@@ -419,8 +419,8 @@ namespace TranferManager
 
         private void downloadButton_ButtonClick(object sender, EventArgs e)
         {
-            var frm = new NewDownloadForm(manager);
-            frm.ShowDialog();
+            using (var frm = new NewDownloadForm(manager))
+                frm.ShowDialog();
         }
 
         private void deleteButton_ButtonClick(object sender, EventArgs e)
@@ -430,16 +430,17 @@ namespace TranferManager
 
         private void uploadButton_ButtonClick(object sender, EventArgs e)
         {
-            var frm = new NewUploadForm(manager);
-            frm.ShowDialog();
+            using (var frm = new NewUploadForm(manager))
+                frm.ShowDialog();
         }
 
         private void settingsBtn_ButtonClick(object sender, EventArgs e)
         {
             var origLocalizer = Localizer.Instance;
 
-            var frm = new SetForm(manager);
-            var dlgres = frm.ShowDialog();
+            DialogResult dlgres;
+            using (var frm = new SetForm(manager))
+                dlgres = frm.ShowDialog();
 
             // The settings dialog can switch the language live. If it is cancelled, the previous
             // localizer is put back.
@@ -488,7 +489,7 @@ namespace TranferManager
         private void notifyIcon1_DoubleClick(object sender, EventArgs e)
         {
             WindowState = FormWindowState.Normal;
-            Focus();
+            Activate();
         }
 
         private void notifyContextMenu_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
@@ -496,7 +497,7 @@ namespace TranferManager
             if (e.ClickedItem == showMenuItem)
             {
                 WindowState = FormWindowState.Normal;
-                Focus();
+                Activate();
             }
             else if (e.ClickedItem == exitMenuItem)
             {
@@ -506,8 +507,8 @@ namespace TranferManager
 
         private void searchButton_ButtonClick(object sender, EventArgs e)
         {
-            var frm = new SearchForm(manager);
-            frm.ShowDialog();
+            using (var frm = new SearchForm(manager))
+                frm.ShowDialog();
         }
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)

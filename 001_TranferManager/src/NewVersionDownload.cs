@@ -10,7 +10,8 @@ namespace TranferManager
 {
     /// <summary>
     /// Start-up dialog that checks for a ClickOnce update, offers or forces it, and installs it.
-    /// DialogResult OK means no update was found; Cancel means an error or the user declined.
+    /// DialogResult OK means no update was found; Cancel means an error or the user declined;
+    /// Abort means the update was installed and a new process has been started.
     /// </summary>
     public class NewVersionDownload : Form
     {
@@ -169,6 +170,7 @@ namespace TranferManager
                     // Restarts the process so the newly installed version runs in place of this
                     // one.
                     System.Windows.Forms.Application.Restart();
+                    DialogResult = DialogResult.Abort;
                 }
             }));
         }

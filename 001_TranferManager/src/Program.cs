@@ -110,9 +110,10 @@ namespace TranferManager
                 if (ApplicationDeployment.IsNetworkDeployed)
                 {
                     NewVersionDownload updateDialog = new NewVersionDownload();
-                    // The result is ignored, so start-up continues whether the update is declined,
-                    // fails or is not needed; a successful update restarts the process instead.
-                    updateDialog.ShowDialog();
+                    // Start-up continues whether the update is declined, fails or is not needed; a
+                    // successful update has started the new process, so this one ends.
+                    if (updateDialog.ShowDialog() == DialogResult.Abort)
+                        return;
                 }
 
                 IManager manager = Services.GetManager();

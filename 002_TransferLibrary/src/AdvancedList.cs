@@ -126,9 +126,11 @@ namespace TransferLibrary
         /// <param name="row"></param>
         public void NotifyPropertyChanged(AdvancedRow<T> row)
         {
-            // The row must already be in this list; a row that was never added or was removed
-            // makes the dictionary lookup throw.
-            ListChanged.Try(l => l(this, new ListChangedEventArgs(ListChangedType.ItemChanged, index[row])));
+            // A row that was never added or was removed (while it was being refreshed) has
+            // nothing to repaint.
+            int rowIndex;
+            if (index.TryGetValue(row, out rowIndex))
+                ListChanged.Try(l => l(this, new ListChangedEventArgs(ListChangedType.ItemChanged, rowIndex)));
 
         }
 

@@ -107,6 +107,27 @@ namespace TranferManager.Tests
             }
         }
 
+        [Fact]
+        public void RemovingADownloadWaitingToRetryShowsNoError()
+        {
+            using (var app = new App(c => c.RetrySeconds = 2))
+            {
+                var main = app.MainWindow();
+                var failing = app.Manager.AddDownload(SupportWebServices.MapPath("soubor/9999/abcdef123456/nothere.bin"), Path.Combine(app.Local, "nothere.bin"), 1, null, null);
+                failing.DesiredState = FileTransferDesiredState.Run;
+                app.WaitFor(() => Ui.Rows(main).Single().StateText.Contains("Retrying in"), "the download to wait for a retry");
+
+                Ui.Select(main, failing);
+                Ui.Press(main, "deleteButton");
+                // The grid's refresh reads the countdown, which then ends and takes the transfer away.
+                App.Pump(100);
+
+                Assert.Empty(Ui.Rows(main));
+                Assert.Equal(new[] { "Remove transfer: Remove the transfer of \"nothere.bin\" from the list?" }, app.Dialogs.Seen);
+                Assert.Empty(app.Transfers);
+            }
+        }
+
         /// <summary>
         /// A running download is taken away when its step has stopped, on the transfer's thread,
         /// which holds the transfer's lock while it tells the grid (TransfersGrid waits on Invoke for

@@ -224,7 +224,8 @@ namespace TranferManager.UI
 				// hand cursor set in grid_CellMouseEnter.
 				stateCel.Style.Font = new Font(grid.DefaultCellStyle.Font, isUnderAction ? FontStyle.Underline : FontStyle.Regular);
 			}
-			list.ForEach(r => r.Component.Refresh());
+			// A refresh can end a transfer's retry countdown and so take its row away.
+			list.ToArray().ForEach(r => r.Component.Refresh());
 		}
 		private ColumnPosition[] GetGridColumnWidths()
 		{
@@ -314,7 +315,7 @@ namespace TranferManager.UI
 		{
 			if (File.Exists(transfer.LocalPath))
 			{
-				System.Diagnostics.Process.Start(transfer.LocalPath);
+				Program.OpenURL(transfer.LocalPath);
 			}
 		}
 		static ITransfer GetRowData(DataGridViewRow row)
