@@ -68,8 +68,9 @@ namespace TranferManager
 				try
 				{
 					HttpConnection conn = (HttpConnection)ar.AsyncState;
-					HttpMessage.Response resp = conn.EndSend(ar);
-					XmlDocument doc = FileTransferManager.ReadXmlStream(resp.Stream, (int)resp.ContentLength);
+					XmlDocument doc;
+					using (HttpMessage.Response resp = conn.EndSend(ar))
+						doc = FileTransferManager.ReadXmlStream(resp.Stream, (int)resp.ContentLength);
 					XmlNodeList nodes = doc.SelectNodes("/new_up/soubor");
 					SearchResult[] files = new SearchResult[nodes.Count];
 					for (int i = 0; i < nodes.Count; i++)

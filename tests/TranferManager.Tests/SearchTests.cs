@@ -73,6 +73,19 @@ namespace TranferManager.Tests
         }
 
         [Fact]
+        public void ManySearchesInARowAllAnswer()
+        {
+            using (var app = new App())
+            {
+                File.WriteAllText(Path.Combine(app.Data, "note.txt"), "a note");
+                var control = Open(app, out _);
+                for (int i = 0; i < 5; i++)
+                    Search(app, control, "note");
+                Assert.Equal(new[] { "note.txt" }, Results(control).Select(r => r.FileName));
+            }
+        }
+
+        [Fact]
         public void TypeAndMinimumSizeNarrowTheResults()
         {
             using (var app = new App())
