@@ -69,11 +69,12 @@ namespace TranferManager
 
 		/// <summary>
 		/// Polls the visible rows and requests the page of the first unloaded one, so pages load as
-		/// the user scrolls.
+		/// the user scrolls. The first row is found by its Displayed state, since under Mono the
+		/// user's scrolling leaves FirstDisplayedScrollingRowIndex at 0.
 		/// </summary>
 		private void timer1_Tick(object sender, EventArgs e)
 		{
-			int firstRow = grid.FirstDisplayedScrollingRowIndex;
+			int firstRow = Math.Max(0, grid.Rows.GetFirstRow(DataGridViewElementStates.Displayed));
 			int rowCount = grid.DisplayedRowCount(true);
 			for (int i = 0; i < rowCount; i++)
 			{

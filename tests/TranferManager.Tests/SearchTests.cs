@@ -45,15 +45,15 @@ namespace TranferManager.Tests
                 Search(app, control, "doc");
                 Assert.Equal(205, control.GetTotalCount());
                 Assert.Null(Results(control)[204]);
-                // Scrolling to the end shows rows of the second page, which the control then asks for.
-                Priv.Get<DataGridView>(control, "grid").FirstDisplayedScrollingRowIndex = 204;
+                // Scrolling to the end (as Ctrl+End does) shows rows of the second page, which the control then asks for.
+                var grid = Priv.Get<DataGridView>(control, "grid");
+                grid.CurrentCell = grid.Rows[204].Cells[1];
                 app.WaitFor(() => Results(control)[204] != null, "the second page of results");
 
                 var results = Results(control);
                 Assert.Equal(Enumerable.Range(0, 205).Select(i => "doc" + i.ToString("000") + ".txt"), results.Select(r => r.FileName));
                 Assert.Equal(304, results[204].Size);
 
-                var grid = Priv.Get<DataGridView>(control, "grid");
                 grid.Rows[3].Cells["isSelectedCol"].Value = true;
                 grid.Rows[203].Cells["isSelectedCol"].Value = true;
                 App.Pump();
