@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using TransferLibrary;
 using TranferManager.Properties;
@@ -52,6 +53,9 @@ namespace TranferManager
 		private void searchButton_Click(object sender, EventArgs e)
 		{
 			CleanGrid();
+			// Under Mono a number typed into the box may not be in its Value yet; the box takes its
+			// text first, as Enter in it does.
+			typeof(UpDownBase).GetMethod("ValidateEditText", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(minSizeBox, null);
 			lastQuery = new SearchQuery(searchBox.Text,
 				fileTypeBox.SelectedIndex > 0 ? fileTypeBox.SelectedItem.ToString() : "---",
 				(int)minSizeBox.Value, newestFirstCheckBox.Checked);

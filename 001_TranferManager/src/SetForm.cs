@@ -186,6 +186,9 @@ namespace TranferManager
 
         private void okButton_Click(object sender, EventArgs e)
         {
+            // Under Mono a number typed into a box may not be in its Value yet; each box takes its text first, as Enter in it does.
+            foreach (var box in new[] { maxRunningBox, threadsBox, downloadSpeedBox, uploadSpeedBox, retryBox, timeoutBox })
+                typeof(UpDownBase).GetMethod("ValidateEditText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(box, null);
             var folder = NullIfEmpty(folderSelect.Folder);
             if (folder != null && !Directory.Exists(folder))
             {
