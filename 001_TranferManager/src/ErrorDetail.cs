@@ -51,7 +51,7 @@ namespace TranferManager
             };
             detailButton = new Button
             {
-                Text = "Details >>",
+                Text = Resources.ErrorDetailShow,
                 Location = new Point(12, 90),
                 Size = new Size(100, 23),
                 Anchor = AnchorStyles.Top | AnchorStyles.Left,
@@ -84,7 +84,7 @@ namespace TranferManager
         private void ToggleDetail()
         {
             detailBox.Visible = !detailBox.Visible;
-            detailButton.Text = detailBox.Visible ? "Details <<" : "Details >>";
+            detailButton.Text = detailBox.Visible ? Resources.ErrorDetailHide : Resources.ErrorDetailShow;
             Height += detailBox.Visible ? DetailHeight : -DetailHeight;
         }
 

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
+using TranferManager.Properties;
 
 namespace TranferManager
 {
@@ -10,7 +11,7 @@ namespace TranferManager
     {
         private InfoForm(string text)
         {
-            Text = "Info";
+            Text = Resources.InfoTitle;
             ShowIcon = false;
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(640, 400);

@@ -45,7 +45,6 @@ namespace TranferManager
         {
             this.manager = manager;
 
-            Text = "Settings";
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MinimizeBox = MaximizeBox = false;
             ShowIcon = false;
@@ -63,40 +62,40 @@ namespace TranferManager
             table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 
-            AddHeader(table, "Account");
-            loginBox = AddRow(table, "Login:", new TextBox());
-            passwordBox = AddRow(table, "Password:", new TextBox { UseSystemPasswordChar = true });
+            AddHeader(table, "accountLabel");
+            loginBox = AddRow(table, "loginLabel", new TextBox());
+            passwordBox = AddRow(table, "passwordLabel", new TextBox { UseSystemPasswordChar = true });
 
-            AddHeader(table, "General");
-            languageCombo = AddRow(table, "Language:", new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList });
+            AddHeader(table, "generalLabel");
+            languageCombo = AddRow(table, "languageLabel", new ComboBox { Name = "languageCombo", DropDownStyle = ComboBoxStyle.DropDownList });
             languageCombo.Items.AddRange(new object[] { "(system)", "English", "Čeština" });
-            folderSelect = AddRow(table, "Download folder:", new FolderSelect());
-            balloonCheck = AddRow(table, "", new CheckBox { Text = "Notify of a finished transfer by a balloon", AutoSize = true });
-            beepCheck = AddRow(table, "", new CheckBox { Text = "Notify of a finished transfer by a beep", AutoSize = true });
+            folderSelect = AddRow(table, "folderLabel", new FolderSelect());
+            balloonCheck = AddRow(table, "", new CheckBox { Name = "balloonCheck", AutoSize = true });
+            beepCheck = AddRow(table, "", new CheckBox { Name = "beepCheck", AutoSize = true });
 
-            AddHeader(table, "Transfers");
-            maxRunningBox = AddRow(table, "Transfers running at once:", Number(1, 100));
-            threadsBox = AddRow(table, "Connections per file:", Number(1, 50));
-            downloadSpeedBox = AddRow(table, "Download limit (kB/s, 0 = none):", Number(0, 2000000));
-            uploadSpeedBox = AddRow(table, "Upload limit (kB/s, 0 = none):", Number(0, 2000000));
-            retryBox = AddRow(table, "Retry after error (s, 0 = never):", Number(0, 86400));
-            timeoutBox = AddRow(table, "Connection timeout (s, 0 = none):", Number(0, 86400));
+            AddHeader(table, "transfersLabel");
+            maxRunningBox = AddRow(table, "maxRunningLabel", Number(1, 100));
+            threadsBox = AddRow(table, "threadsLabel", Number(1, 50));
+            downloadSpeedBox = AddRow(table, "downloadSpeedLabel", Number(0, 2000000));
+            uploadSpeedBox = AddRow(table, "uploadSpeedLabel", Number(0, 2000000));
+            retryBox = AddRow(table, "retryLabel", Number(0, 86400));
+            timeoutBox = AddRow(table, "timeoutLabel", Number(0, 86400));
 
-            AddHeader(table, "Upload");
-            termsCheck = AddRow(table, "", new CheckBox { Text = "I agree to the upload terms", AutoSize = true });
+            AddHeader(table, "uploadLabel");
+            termsCheck = AddRow(table, "", new CheckBox { Name = "termsCheck", AutoSize = true });
             saveToFileBox = new TextBox { Dock = DockStyle.Fill };
             var saveToFileBrowse = new Button { Text = "...", Dock = DockStyle.Right, Width = 30, Padding = Padding.Empty, UseVisualStyleBackColor = true };
             saveToFileBrowse.Click += saveToFileBrowse_Click;
             var saveToFilePanel = new Panel { Height = 23 };
             saveToFilePanel.Controls.Add(saveToFileBox);
             saveToFilePanel.Controls.Add(saveToFileBrowse);
-            AddRow(table, "Save links to file:", saveToFilePanel);
-            emailBox = AddRow(table, "Send links to e-mail:", new TextBox());
-            partnerBox = AddRow(table, "Partner ID:", new TextBox());
+            AddRow(table, "saveToFileLabel", saveToFilePanel);
+            emailBox = AddRow(table, "emailLabel", new TextBox());
+            partnerBox = AddRow(table, "partnerLabel", new TextBox());
 
-            var okButton = new Button { Text = "OK", Anchor = AnchorStyles.Top | AnchorStyles.Right, UseVisualStyleBackColor = true };
+            var okButton = new Button { Name = "okButton", Anchor = AnchorStyles.Top | AnchorStyles.Right, UseVisualStyleBackColor = true };
             okButton.Click += okButton_Click;
-            var cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Top | AnchorStyles.Right, UseVisualStyleBackColor = true };
+            var cancelButton = new Button { Name = "cancelButton", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Top | AnchorStyles.Right, UseVisualStyleBackColor = true };
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 38, Padding = new Padding(8, 4, 8, 4) };
             buttons.Controls.Add(cancelButton);
             buttons.Controls.Add(okButton);
@@ -105,22 +104,24 @@ namespace TranferManager
             Controls.Add(buttons);
             AcceptButton = okButton;
             CancelButton = cancelButton;
+            // The texts come from SetForm.resx for the current language.
+            Program.ChangeLanguage(this);
 
             LoadSettings();
             // Attached after loading, so only the user's choice switches the language.
             languageCombo.SelectedIndexChanged += (s, e) => Localizer.Instance = GetLocalizer(languages[languageCombo.SelectedIndex]);
         }
 
-        private static void AddHeader(TableLayoutPanel table, string text)
+        private static void AddHeader(TableLayoutPanel table, string name)
         {
-            var label = new Label { Text = text, AutoSize = true, Font = new Font(DefaultFont, FontStyle.Bold), Margin = new Padding(0, 8, 0, 2) };
+            var label = new Label { Name = name, AutoSize = true, Font = new Font(DefaultFont, FontStyle.Bold), Margin = new Padding(0, 8, 0, 2) };
             table.Controls.Add(label);
             table.SetColumnSpan(label, 2);
         }
 
-        private static T AddRow<T>(TableLayoutPanel table, string caption, T control) where T : Control
+        private static T AddRow<T>(TableLayoutPanel table, string name, T control) where T : Control
         {
-            table.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left });
+            table.Controls.Add(new Label { Name = name, AutoSize = true, Anchor = AnchorStyles.Left });
             if (!(control is CheckBox))
                 control.Dock = DockStyle.Fill;
             table.Controls.Add(control);

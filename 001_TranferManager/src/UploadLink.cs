@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using TranferManager.Properties;
 using TransferLibrary.Interfaces;
 
 namespace TranferManager
@@ -16,7 +17,7 @@ namespace TranferManager
 
         public UploadLink()
         {
-            Text = "Download link";
+            Text = Resources.UploadLinkTitle;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MinimizeBox = MaximizeBox = false;
             ShowIcon = false;
@@ -26,9 +27,9 @@ namespace TranferManager
 
             fileLabel = new Label { Location = new Point(12, 12), Size = new Size(436, 18), AutoEllipsis = true };
             linkBox = new TextBox { Location = new Point(12, 34), Size = new Size(436, 20), ReadOnly = true };
-            var copyButton = new Button { Text = "Copy", Location = new Point(292, 66), UseVisualStyleBackColor = true };
+            var copyButton = new Button { Text = Resources.UploadLinkCopy, Location = new Point(292, 66), UseVisualStyleBackColor = true };
             copyButton.Click += (s, e) => Clipboard.SetText(linkBox.Text);
-            var closeButton = new Button { Text = "Close", Location = new Point(373, 66), DialogResult = DialogResult.Cancel, UseVisualStyleBackColor = true };
+            var closeButton = new Button { Text = Resources.UploadLinkClose, Location = new Point(373, 66), DialogResult = DialogResult.Cancel, UseVisualStyleBackColor = true };
 
             Controls.AddRange(new Control[] { fileLabel, linkBox, copyButton, closeButton });
             AcceptButton = copyButton;

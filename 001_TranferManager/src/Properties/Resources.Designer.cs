@@ -123,6 +123,18 @@ namespace TranferManager.Properties {
             }
         }
         
+        internal static string ErrorDetailHide {
+            get {
+                return ResourceManager.GetString("ErrorDetailHide", resourceCulture);
+            }
+        }
+        
+        internal static string ErrorDetailShow {
+            get {
+                return ResourceManager.GetString("ErrorDetailShow", resourceCulture);
+            }
+        }
+        
         internal static string ErrorDownloadDuplicateFile {
             get {
                 return ResourceManager.GetString("ErrorDownloadDuplicateFile", resourceCulture);
@@ -321,6 +333,12 @@ namespace TranferManager.Properties {
             }
         }
         
+        internal static string InfoTitle {
+            get {
+                return ResourceManager.GetString("InfoTitle", resourceCulture);
+            }
+        }
+        
         internal static string InitLoadProfiFailed {
             get {
                 return ResourceManager.GetString("InitLoadProfiFailed", resourceCulture);
@@ -356,6 +374,18 @@ namespace TranferManager.Properties {
         internal static string SettingsBadLoginErr {
             get {
                 return ResourceManager.GetString("SettingsBadLoginErr", resourceCulture);
+            }
+        }
+        
+        internal static string SpeedAverage {
+            get {
+                return ResourceManager.GetString("SpeedAverage", resourceCulture);
+            }
+        }
+        
+        internal static string TotalCount {
+            get {
+                return ResourceManager.GetString("TotalCount", resourceCulture);
             }
         }
         
@@ -475,6 +505,24 @@ namespace TranferManager.Properties {
         internal static string UpdateStateNewVersionMandatory {
             get {
                 return ResourceManager.GetString("UpdateStateNewVersionMandatory", resourceCulture);
+            }
+        }
+        
+        internal static string UploadLinkClose {
+            get {
+                return ResourceManager.GetString("UploadLinkClose", resourceCulture);
+            }
+        }
+        
+        internal static string UploadLinkCopy {
+            get {
+                return ResourceManager.GetString("UploadLinkCopy", resourceCulture);
+            }
+        }
+        
+        internal static string UploadLinkTitle {
+            get {
+                return ResourceManager.GetString("UploadLinkTitle", resourceCulture);
             }
         }
         

@@ -1,7 +1,9 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using TranferManager.Properties;
 using TransferLibrary;
 using TransferLibrary.Interfaces;
 
@@ -11,8 +13,9 @@ namespace TranferManager.UI
 	/// Details of the selected transfer: name, state, sizes, speed, remaining time and its parts
 	/// drawn by a ProgressIndicator. Shows nothing while no single transfer is selected.
 	/// </summary>
-	public class ProgressFileControl : UserControl
+	public class ProgressFileControl : LocalizedControl
 	{
+		static readonly ComponentResourceManager resources = new ComponentResourceManager(typeof(ProgressFileControl));
 		ITransfer transfer;
 		readonly Label nameValue;
 		readonly Label stateValue;
@@ -28,13 +31,13 @@ namespace TranferManager.UI
 			table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
 			table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
 			table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
-			nameValue = AddValue(table, 0, 0, "File:");
+			nameValue = AddValue(table, 0, 0, "fileLabel");
 			table.SetColumnSpan(nameValue, 3);
-			stateValue = AddValue(table, 0, 1, "State:");
+			stateValue = AddValue(table, 0, 1, "stateLabel");
 			table.SetColumnSpan(stateValue, 3);
-			bytesValue = AddValue(table, 0, 2, "Transferred:");
-			speedValue = AddValue(table, 2, 2, "Speed:");
-			remainValue = AddValue(table, 0, 3, "Remaining:");
+			bytesValue = AddValue(table, 0, 2, "transferredLabel");
+			speedValue = AddValue(table, 2, 2, "speedLabel");
+			remainValue = AddValue(table, 0, 3, "remainingLabel");
 			indicator = new ProgressIndicator { Dock = DockStyle.Top, Height = 16 };
 			table.Controls.Add(indicator, 2, 3);
 			table.SetColumnSpan(indicator, 2);
@@ -42,9 +45,9 @@ namespace TranferManager.UI
 			Size = new Size(400, 90);
 		}
 
-		static Label AddValue(TableLayoutPanel table, int column, int row, string caption)
+		static Label AddValue(TableLayoutPanel table, int column, int row, string name)
 		{
-			table.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left }, column, row);
+			table.Controls.Add(new Label { Name = name, Text = resources.GetString(name + ".Text"), AutoSize = true, Anchor = AnchorStyles.Left }, column, row);
 			var value = new Label { AutoSize = false, Dock = DockStyle.Top, Height = 18, TextAlign = ContentAlignment.MiddleLeft, AutoEllipsis = true };
 			table.Controls.Add(value, column + 1, row);
 			return value;
@@ -86,7 +89,7 @@ namespace TranferManager.UI
 					: loc.FormatBytes(tr.BytesCompleted);
 
 				var avg = tr.GetAverageSpeed();
-				speedValue.Text = loc.FormatBytes(tr.TotalSpeed) + "/s" + (avg.HasValue ? " (avg. " + loc.FormatBytes((long)avg.Value) + "/s)" : "");
+				speedValue.Text = loc.FormatBytes(tr.TotalSpeed) + "/s" + (avg.HasValue ? string.Format(Resources.SpeedAverage, loc.FormatBytes((long)avg.Value)) : "");
 
 				// Remaining time only while the transfer should run, as in the grid.
 				var remain = tr.DesiredState == FileTransferDesiredState.Run ? tr.EstimateRemainingTime() : null;
