@@ -431,8 +431,9 @@ namespace TransferLibrary
                         currentAsyncProcess = null;
                     }
                     var progress = Progress;
-                    // Parts already Stopped or Finished need no cleanup and keep their state.
-                    if (progress.State.In(FileTransferPartState.Finished, FileTransferPartState.Stopped)) return;
+                    // A part already Stopped needs no cleanup and keeps its state; a Finished one
+                    // still closes its connection and flushes its file.
+                    if (progress.State == FileTransferPartState.Stopped) return;
                     if (readStream != null)
                     {
                         readStream.Dispose();

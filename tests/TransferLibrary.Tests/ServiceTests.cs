@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Xml;
 using FileServiceStub;
 using TransferLibrary.Interfaces;
@@ -74,6 +75,17 @@ namespace TransferLibrary.Tests
             var credit = long.Parse(FileTransfer.GetUserState().SelectSingleNode("/new_up/kredit").InnerText);
             Assert.Equal(user.Credit, credit);
             Assert.InRange(Credit - credit, bytes.Length, 2 * bytes.Length);
+        }
+
+        [Fact]
+        public void FinishedPartsCloseTheirConnections()
+        {
+            var link = Place("show.mp4", TestEnv.RandomBytes(1000000, 5));
+            RunToEnd(TestEnv.NewManager().AddDownload(link, Path.Combine(local, "show.mp4"), 3, null, null));
+
+            // No part keeps its socket, not even the first one, asked for the whole file.
+            TestEnv.WaitFor(() => !IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Any(c => c.RemoteEndPoint.Port == service.Port && c.State != TcpState.TimeWait), seconds: 5);
         }
 
         /// <summary>
