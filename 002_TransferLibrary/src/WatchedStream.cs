@@ -2,6 +2,8 @@ namespace TransferLibrary
 {
     using System;
     using System.IO;
+    using System.Threading;
+    using System.Threading.Tasks;
 
     /// <summary>
     /// Wraps another stream and raises BeforeRead / BeforeWrite before each transfer, with the
@@ -12,6 +14,9 @@ namespace TransferLibrary
         private readonly Stream innerStream;
         // Bytes moved so far; it stands in for Position when the inner stream cannot seek.
         private long transferred;
+        // The thread running this stream's reads, and the read begun from a callback on it.
+        private Thread readThread;
+        private Task<int> nextRead;
 
         public event EventHandler<WatchedStreamTransferArgs> BeforeRead;
         public event EventHandler<WatchedStreamTransferArgs> BeforeWrite;
@@ -88,6 +93,41 @@ namespace TransferLibrary
             int read = innerStream.Read(buffer, offset, count);
             if (read > 0) transferred += read;
             return read;
+        }
+
+        /// <summary>
+        /// Runs reads on a thread of their own, as a read may wait long (speed limit, network); a
+        /// read begun from a read's callback runs next on the same thread. Stream's own BeginRead
+        /// runs them on the pool, where a read begun from the callback stays queued on that pool
+        /// thread: each running part kept a pool thread for good, and the pool's other work
+        /// (connecting, checkpoint passes) waited until the parts ended.
+        /// </summary>
+        public override IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
+        {
+            var read = new Task<int>(s => Read(buffer, offset, count), state);
+            if (callback != null) read.ContinueWith(t => callback(t), TaskContinuationOptions.ExecuteSynchronously);
+            if (Thread.CurrentThread == readThread)
+            {
+                nextRead = read;
+            }
+            else
+            {
+                new Thread(() =>
+                {
+                    readThread = Thread.CurrentThread;
+                    for (var next = read; next != null; next = nextRead)
+                    {
+                        nextRead = null;
+                        next.RunSynchronously();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+            return read;
+        }
+
+        public override int EndRead(IAsyncResult asyncResult)
+        {
+            return ((Task<int>)asyncResult).GetAwaiter().GetResult();
         }
 
         public override void Write(byte[] buffer, int offset, int count)
