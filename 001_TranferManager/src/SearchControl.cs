@@ -185,6 +185,9 @@ namespace TranferManager
 
 		private void grid_CellContentClick(object sender, DataGridViewCellEventArgs e)
 		{
+			// Mono raises no CurrentCellDirtyStateChanged, so the click commits a tick itself.
+			if (e.ColumnIndex == isSelectedCol.Index)
+				grid.EndEdit();
 			if (e.ColumnIndex == fileNameCol.Index)
 			{
 				if (e.RowIndex < 0)

@@ -115,10 +115,17 @@ namespace TransferLibrary
                 new Thread(() =>
                 {
                     readThread = Thread.CurrentThread;
-                    for (var next = read; next != null; next = nextRead)
+                    try
                     {
-                        nextRead = null;
-                        next.RunSynchronously();
+                        for (var next = read; next != null; next = nextRead)
+                        {
+                            nextRead = null;
+                            next.RunSynchronously();
+                        }
+                    }
+                    catch (TaskSchedulerException e) when (e.InnerException is ThreadAbortException)
+                    {
+                        // Quitting aborts this thread; the abort comes back through the read's callback.
                     }
                 }) { IsBackground = true }.Start();
             }

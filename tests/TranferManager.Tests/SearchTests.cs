@@ -1,4 +1,6 @@
+using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -54,10 +56,14 @@ namespace TranferManager.Tests
                 Assert.Equal(Enumerable.Range(0, 205).Select(i => "doc" + i.ToString("000") + ".txt"), results.Select(r => r.FileName));
                 Assert.Equal(304, results[204].Size);
 
-                grid.Rows[3].Cells["isSelectedCol"].Value = true;
-                grid.Rows[203].Cells["isSelectedCol"].Value = true;
-                App.Pump();
-                Assert.Equal("2 / 205", Priv.Get<Label>(form, "selFilesLabel").Text);
+                // Ticks as clicks do (the clicked cell becomes current, then its content is clicked); the last row is ticked and unticked.
+                foreach (var (row, count) in new[] { (3, 1), (203, 2), (204, 3), (204, 2) })
+                {
+                    grid.CurrentCell = grid.Rows[row].Cells["isSelectedCol"];
+                    typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.CurrentCell.ColumnIndex, row) });
+                    Assert.Equal(count + " / 205", Priv.Get<Label>(form, "selFilesLabel").Text);
+                }
+                Assert.Equal(Color.Green, grid.Rows[203].DefaultCellStyle.ForeColor);
                 Assert.Equal("406 B", Priv.Get<Label>(form, "totalSizeLabel").Text);
                 var folder = Path.Combine(app.Local, "found");
                 Directory.CreateDirectory(folder);

@@ -85,8 +85,13 @@ namespace TranferManager.Tests
             using (var app = new App())
             {
                 var main = app.MainWindow();
+                var zero = app.Manager.AddDownload(app.Place("zero.bin", App.RandomBytes(1000, 3)), Path.Combine(app.Local, "zero.bin"), 1, null, null);
                 var first = app.Manager.AddDownload(app.Place("one.bin", App.RandomBytes(1000, 1)), Path.Combine(app.Local, "one.bin"), 1, null, null);
                 var second = app.Manager.AddDownload(app.Place("two.bin", App.RandomBytes(1000, 2)), Path.Combine(app.Local, "two.bin"), 1, null, null);
+                Ui.Grid(main).CurrentCell = Ui.Grid(main).Rows[0].Cells[0];
+                Ui.Press(main, "deleteButton");
+                // The buttons act on the row that the grid highlights after the removal of the clicked row.
+                Assert.Equal(Ui.Grid(main).SelectedRows.Cast<DataGridViewRow>().Select(r => Ui.Rows(main)[r.Index].Transfer), Ui.TransfersGrid(main).SelectedTransfers);
                 Assert.Equal(2, App.SavedTransfers("Download").Length);
 
                 Ui.Select(main, second);

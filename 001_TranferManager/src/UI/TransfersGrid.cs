@@ -88,8 +88,12 @@ namespace TranferManager.UI
 			manager.TransferAdded += (s, e) => AddTransferRow(e.Transfer);
 
 			// Manager events may arrive off the UI thread, so removal is marshalled with Invoke
-			// before touching the bound list.
-			manager.TransferRemoved += (s, e) => Invoke(new Action(() => list.Remove(list.FirstOrDefault(r => r.Component.Transfer == e.Transfer))));
+			// before touching the bound list. The selection is read again once the row is gone.
+			manager.TransferRemoved += (s, e) => Invoke(new Action(() =>
+			{
+				list.Remove(list.FirstOrDefault(r => r.Component.Transfer == e.Transfer));
+				grid_SelectionChanged(grid, EventArgs.Empty);
+			}));
 		}
 
 		public void RefreshColumnSelector()
