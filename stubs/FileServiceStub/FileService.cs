@@ -433,13 +433,14 @@ namespace FileServiceStub
             var u = new Upload
             {
                 Name = name, Description = req.Field("popis") ?? "", Text = req.Field("text") ?? "", Md5 = NeedMd5(req, "MD5"),
-                PartCount = (int)Math.Min(int.MaxValue, NeedLong(req, "pocet_casti", 1)), Size = NeedLong(req, "velikost"),
+                PartCount = (int)Math.Min(int.MaxValue, NeedLong(req, "pocet_casti")), Size = NeedLong(req, "velikost"),
                 PartnerId = req.Field("partnerske_id") ?? "",
             };
             lock (sync)
             {
                 u.Id = nextId++;
                 u.Retezec = Hex(6);
+                if (u.PartCount == 0) Assemble(u);
                 uploads[u.Id] = u;
             }
             return "<new_up><soubor>" + X("id", u.Id) + X("retezec", u.Retezec) + X("server", "127.0.0.1:" + Port) + "</soubor></new_up>";
@@ -451,7 +452,6 @@ namespace FileServiceStub
             for (int i = 0; req.Field("id[" + i + "]") != null; i++)
                 reported.Add((NeedLong(req, "id[" + i + "]"), Need(req, "retezec[" + i + "]"), (int)Math.Min(int.MaxValue, NeedLong(req, "cast[" + i + "]")),
                     NeedMd5(req, "MD5[" + i + "]"), NeedLong(req, "velikost[" + i + "]")));
-            if (reported.Count == 0) throw new CallError("No parts reported");
             var sb = new StringBuilder("<new_up>");
             lock (sync)
             {

@@ -60,6 +60,7 @@ namespace TransferLibrary.Tests
         [Fact]
         public void DownloadInSeveralPartsTakesCreditAndLeavesNoPartFiles()
         {
+            Log.Init(true);
             var bytes = TestEnv.RandomBytes(1000000);
             var link = Place("movie.avi", bytes);
             var target = Path.Combine(local, "movie.avi");
@@ -75,6 +76,9 @@ namespace TransferLibrary.Tests
             var credit = long.Parse(FileTransfer.GetUserState().SelectSingleNode("/new_up/kredit").InnerText);
             Assert.Equal(user.Credit, credit);
             Assert.InRange(Credit - credit, bytes.Length, 2 * bytes.Length);
+            // The debug log holds whole lines while the program still runs.
+            using (var log = new FileStream(Path.Combine(Path.GetDirectoryName(typeof(Log).Assembly.Location), "log.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                Assert.EndsWith(Environment.NewLine, new StreamReader(log).ReadToEnd());
         }
 
         [Fact]
@@ -143,6 +147,19 @@ namespace TransferLibrary.Tests
             Assert.Contains("friend@example.com", mail);
             Assert.Contains(upload.DownloadUrl, mail);
             Assert.Contains("my song", mail);
+        }
+
+        [Fact]
+        public void EmptyFileUploadsWithItsLink()
+        {
+            var path = Path.Combine(local, "empty.txt");
+            File.WriteAllBytes(path, new byte[0]);
+
+            var upload = TestEnv.NewManager().AddUpload(path, "nothing", 1, null, null);
+            RunToEnd(upload);
+
+            Assert.Empty(File.ReadAllBytes(Path.Combine(data, "empty.txt")));
+            Assert.StartsWith(service.BaseUrl + "soubor/", upload.DownloadUrl);
         }
 
         [Fact]

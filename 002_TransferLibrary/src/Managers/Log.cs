@@ -63,7 +63,7 @@ namespace TransferLibrary.Managers
             {
                 // log.txt sits next to the library assembly and is overwritten each time Init runs
                 // with debug on.
-                writer = new StreamWriter(Path.Combine(Path.GetDirectoryName(typeof(Log).Assembly.Location), "log.txt"));
+                writer = new StreamWriter(Path.Combine(Path.GetDirectoryName(typeof(Log).Assembly.Location), "log.txt")) { AutoFlush = true };
             }
         }
 
