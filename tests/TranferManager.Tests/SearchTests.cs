@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -60,7 +59,7 @@ namespace TranferManager.Tests
                 foreach (var (row, count) in new[] { (3, 1), (203, 2), (204, 3), (204, 2) })
                 {
                     grid.CurrentCell = grid.Rows[row].Cells["isSelectedCol"];
-                    typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.CurrentCell.ColumnIndex, row) });
+                    Priv.Call(grid, "OnCellContentClick", new DataGridViewCellEventArgs(grid.CurrentCell.ColumnIndex, row));
                     Assert.Equal(count + " / 205", Priv.Get<Label>(form, "selFilesLabel").Text);
                 }
                 Assert.Equal(Color.Green, grid.Rows[203].DefaultCellStyle.ForeColor);
