@@ -188,14 +188,14 @@ namespace TranferManager
                         break;
                 }
 
-                // This block runs after the switch and overrides the red colour set in the Ok
-                // case. As a result, a shortfall is shown only by the warning box, while red,
-                // underline and a hand cursor mark a stored exception that clicking the label will
-                // report.
+                // This block runs after the switch and keeps the red colour set in the Ok case
+                // for a shortfall, while red, underline and a hand cursor mark a stored exception
+                // that clicking the label will report.
                 creditLabel.Font = new Font(creditLabel.Font,
                     exc == null ? FontStyle.Bold : FontStyle.Underline);
                 creditLabel.Cursor = exc == null ? Cursors.Default : Cursors.Hand;
-                creditLabel.ForeColor = exc == null ? SystemColors.ControlText : Color.Red;
+                if (exc != null || getResult != CreditGetResult.Ok)
+                    creditLabel.ForeColor = exc == null ? SystemColors.ControlText : Color.Red;
                 creditGetException = exc;
 
                 if (creditNotEnough)
@@ -301,6 +301,7 @@ namespace TranferManager
         private bool gettingCreditNow = false;
         private Exception creditGetException = null;
         private FinishProcess[] finishProcesses;
+        private bool allCompleted = false;
 
         private void FileTransferManager_TransferChanged(object sender, TransferEventArgs e)
         {
@@ -322,11 +323,12 @@ namespace TranferManager
                 if (transfersGrid.SelectedTransfers.Contains(transfer))
                     RefreshButtonsState();
 
-                // All() is true for an empty list, so removing the last transfer also fires the
-                // finish action. It fires again on every change event while all transfers are
-                // completed.
-                bool completed = manager.GetTransfers().All(t => t.DesiredState == FileTransferDesiredState.Completed);
-                if (completed)
+                // The finish action runs once, when the transfers become all completed, and not
+                // again on later change events while they stay so. All() is true for an empty
+                // list.
+                bool wasCompleted = allCompleted;
+                allCompleted = manager.GetTransfers().All(t => t.DesiredState == FileTransferDesiredState.Completed);
+                if (allCompleted && !wasCompleted)
                     Finished();
             });
         }

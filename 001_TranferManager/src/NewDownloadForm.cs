@@ -155,7 +155,7 @@ namespace TranferManager
             }
 
             fileName = Path.GetFileName(fileName);
-            if (fileName == "." || fileName == "..")
+            if (String.IsNullOrEmpty(fileName) || fileName == "." || fileName == "..")
                 return null;
 
             return Path.Combine(folder, fileName);
@@ -221,9 +221,10 @@ namespace TranferManager
                         return;
                     }
 
-                    // An existing target is deleted only after the user confirms; declining leaves
-                    // the dialog open.
-                    if (File.Exists(saveAsBox.Text))
+                    // An existing target is deleted only for a link of the service, which
+                    // ValidateDownload below then accepts, and only after the user confirms;
+                    // declining leaves the dialog open.
+                    if (File.Exists(saveAsBox.Text) && manager.ProfiLinks.IsCZShareLink(url))
                     {
                         if (Program.Confirm(Properties.Resources.ErrorDownloadFileExistLabel, Properties.Resources.ErrorDownloadFileExist, saveAsBox.Text))
                         {

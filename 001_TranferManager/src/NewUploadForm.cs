@@ -68,8 +68,8 @@ namespace TranferManager
                     return;
                 }
 
-                // Paths are checked one at a time. If a missing file is found, uploads already
-                // added earlier in this loop stay added and running.
+                // Every path is checked before any upload is added, so a missing file leaves
+                // nothing queued and the user can correct the list and try again.
                 foreach (string path in paths)
                 {
                     if (!File.Exists(path))
@@ -77,7 +77,10 @@ namespace TranferManager
                         Program.Error(Properties.Resources.ErrorUploadFileNotFound, path);
                         return;
                     }
+                }
 
+                foreach (string path in paths)
+                {
                     ITransferUpload up = manager.AddUpload(path, multiDescrBox.Text, (int)GetPrefferedPartCount(path), null, null);
                     up.DesiredState = TransferLibrary.FileTransferDesiredState.Run;
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Deployment.Application;
-using System.Security.Policy;
 using System.ComponentModel;
 using TranferManager.Properties;
 using TransferLibrary;
@@ -36,20 +35,6 @@ namespace TranferManager
                 new AsyncCompletedEventHandler(ad_UpdateCompleted);
             ad.UpdateProgressChanged +=
                 new DeploymentProgressChangedEventHandler(ad_UpdateProgressChanged);
-
-            // Grants the updated application identity unrestricted, persisted trust before
-            // checking, so the new version can install and run without a trust prompt.
-            var fullTrustIdentity = new ApplicationIdentity(ad.UpdatedApplicationFullName);
-            var fullTrustPermissions = new System.Security.PermissionSet(System.Security.Permissions.PermissionState.Unrestricted);
-
-            var appTrust = new ApplicationTrust(fullTrustIdentity)
-            {
-                DefaultGrantSet = new PolicyStatement(fullTrustPermissions),
-                IsApplicationTrustedToRun = true,
-                Persist = true
-            };
-
-            ApplicationSecurityManager.UserApplicationTrusts.Add(appTrust);
 
             // Runs asynchronously; the completion and progress handlers above must be attached
             // before this call or the first events could be missed.
@@ -94,7 +79,13 @@ namespace TranferManager
             // The result is handled through Invoke because it sets DialogResult and shows message
             // boxes, which must happen on the form's thread.
             Invoke(new Action(() => {
-                if (e.Error != null)
+                // A cancelled check has no result to read; cancelBtn_Click has already closed the
+                // dialog.
+                if (e.Cancelled)
+                {
+
+                }
+                else if (e.Error != null)
                 {
                     MessageBox.Show(string.Format(Resources.UpdateError, e.Error.Message));
                     DialogResult = DialogResult.Cancel;
@@ -189,6 +180,15 @@ namespace TranferManager
         {
             if (disposing && (components != null))
                 components.Dispose();
+
+            // The deployment outlives the dialog, so its events must no longer reach this form.
+            if (disposing)
+            {
+                ad.CheckForUpdateCompleted -= OnCheckForUpdateCompleted;
+                ad.CheckForUpdateProgressChanged -= OnCheckForUpdateProgressChanged;
+                ad.UpdateCompleted -= ad_UpdateCompleted;
+                ad.UpdateProgressChanged -= ad_UpdateProgressChanged;
+            }
 
             base.Dispose(disposing);
         }

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using TransferLibrary;
 using Xunit;
@@ -38,6 +40,26 @@ namespace TranferManager.Tests
                 second.DesiredState = FileTransferDesiredState.Run;
                 app.WaitFor(() => closed, "the window to close");
                 Assert.Equal(FileTransferDesiredState.Completed, second.DesiredState);
+            }
+        }
+
+        [Fact]
+        public void CloseActionRunsOnceWhenChangesArriveAfterAllAreDone()
+        {
+            using (var app = new App())
+            {
+                var main = app.MainWindow();
+                int closings = 0;
+                main.FormClosing += (s, e) => { closings++; e.Cancel = true; };
+                Choose(main, "Close the program");
+                var downloads = new[] { "a.txt", "b.txt" }.Select((name, i) => app.Manager.AddDownload(app.Place(name, App.RandomBytes(1000, i)), Path.Combine(app.Local, name), 1, null, null)).ToArray();
+
+                // Both finish before the window takes their changes, so each change finds all done.
+                downloads.ForEach(d => d.DesiredState = FileTransferDesiredState.Run);
+                Assert.True(SpinWait.SpinUntil(() => downloads.All(d => d.DesiredState == FileTransferDesiredState.Completed), 4000));
+                App.Pump(20);
+
+                Assert.Equal(1, closings);
             }
         }
 

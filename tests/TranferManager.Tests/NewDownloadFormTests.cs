@@ -80,10 +80,13 @@ namespace TranferManager.Tests
                 Ok(form);
                 Assert.Equal("Error: Enter the address of the file to download.", app.Dialogs.Last);
 
+                // The user's file there is neither asked about nor deleted for a link that is refused.
+                File.WriteAllText(Path.Combine(app.Local, "x.zip"), "mine");
                 Ui.Type(form, "urlAddressBox", "http://elsewhere.example/soubor/1/abc/x.zip");
                 Ui.Type(form, "saveAsBox", Path.Combine(app.Local, "x.zip"));
                 Ok(form);
                 Assert.Equal("Error: This is not a FileDrop download link:\nhttp://elsewhere.example/soubor/1/abc/x.zip", app.Dialogs.Last);
+                Assert.Equal("mine", File.ReadAllText(Path.Combine(app.Local, "x.zip")));
 
                 Ui.Type(form, "urlAddressBox", app.Place("x.zip", App.RandomBytes(100)));
                 Ui.Type(form, "saveAsBox", "");

@@ -81,6 +81,8 @@ namespace TranferManager.Tests
             Assert.Equal("Downloaded 2 MB of 2 MB (100%)", Priv.Get<Label>(dialog, "activityLabel").Text);
             Assert.Equal(100, Priv.Get<ProgressBar>(dialog, "progressBar1").Value);
             Assert.Equal("1.0.1.0", Environment.GetEnvironmentVariable(InstalledVersion));
+            // The update gets the trust the user gives it, none in advance.
+            Assert.Empty(System.Security.Policy.ApplicationSecurityManager.UserApplicationTrusts);
             dialog.Dispose();
         }
 
@@ -92,7 +94,7 @@ namespace TranferManager.Tests
             Assert.Equal(DialogResult.Cancel, ShowAtStart(declined));
             declined.Dispose();
 
-            typeof(ApplicationDeployment).GetField("current", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // The same deployment serves the next dialog, as in one process.
             var cancelled = new NewVersionDownload();
             var result = ShowAtStart(cancelled, () =>
             {

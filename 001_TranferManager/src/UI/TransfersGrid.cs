@@ -225,8 +225,10 @@ namespace TranferManager.UI
 
 				bool isUnderAction = GetViewActionFor(GetRowData(row)) != null;
 				// The state cell is underlined when clicking it would do something, matching the
-				// hand cursor set in grid_CellMouseEnter.
-				stateCel.Style.Font = new Font(grid.DefaultCellStyle.Font, isUnderAction ? FontStyle.Underline : FontStyle.Regular);
+				// hand cursor set in grid_CellMouseEnter. A new font is made only when that changes.
+				var fontStyle = isUnderAction ? FontStyle.Underline : FontStyle.Regular;
+				if (stateCel.Style.Font == null || stateCel.Style.Font.Style != fontStyle)
+					stateCel.Style.Font = new Font(grid.DefaultCellStyle.Font, fontStyle);
 			}
 			// A refresh can end a transfer's retry countdown and so take its row away.
 			list.ToArray().ForEach(r => r.Component.Refresh());
