@@ -319,8 +319,9 @@ namespace TransferLibrary
 
         public void Insert(int i, AdvancedRow<T> item)
         {
-            // Unlike Add, this raises no ItemAdding, ItemAdded or ListChanged event and hooks no
-            // EditCancelled handler, so bound controls are not told about the new row.
+            // Unlike Add, this raises no ItemAdding or ItemAdded event; bound controls hear of the
+            // new row through ListChanged, and a new row whose edit is cancelled is removed as in Add.
+            item.EditCancelled += delegate(object s, AdvancedRow<T>.RowEventArgs e) { if (e.Row.IsNew) { RemoveInner(e.Row); } };
             data.Insert(i, item);
             // The pairs are copied before the loop because assigning through the dictionary while
             // enumerating it would throw. Every row at or after the insert position moves up one,
@@ -331,6 +332,7 @@ namespace TransferLibrary
                 if (p.Value >= i) index[p.Key] = p.Value + 1;
             }
             index[item] = i;
+            ListChanged.Try(l => l(this, new ListChangedEventArgs(ListChangedType.ItemAdded, i)));
         }
 
         public void RemoveAt(int index)
@@ -348,9 +350,8 @@ namespace TransferLibrary
         public AdvancedRow<T> this[int i]
         {
             get { return data[i]; }
-            // Replacing a row here leaves the position dictionary pointing at the old row, so the
-            // new row has no cached position and the old one keeps one.
-            set { data[i] = value; }
+            // The replaced row leaves the position dictionary and the new row takes its position.
+            set { index.Remove(data[i]); data[i] = value; index[value] = i; }
         } 
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using TransferLibrary.Managers;
 using Xunit;
 
@@ -46,6 +47,25 @@ namespace TransferLibrary.Tests
             Planner.Tick(TimeSpan.FromSeconds(5));
             Assert.Equal(1, runs);
             Assert.Equal(0, cancelledRuns);
+        }
+
+        [Fact]
+        public void ListKeepsReplacedAndInsertedRowsInStep()
+        {
+            var list = new AdvancedList<string>(new[] { "a", "b" }, () => "");
+            var changes = 0;
+            list.ListChanged += (s, e) => changes += e.ListChangedType == ListChangedType.ItemAdded ? 1 : 0;
+
+            var replaced = new AdvancedRow<string>("c", false);
+            list[1] = replaced;
+            Assert.True(list.Remove(replaced));
+
+            // An inserted row is shown by bound grids, and a new row whose edit is cancelled goes.
+            var inserted = new AdvancedRow<string>("d", true);
+            list.Insert(0, inserted);
+            Assert.Equal(1, changes);
+            inserted.CancelEdit();
+            Assert.Equal(new[] { "a" }, list.Values);
         }
     }
 }
