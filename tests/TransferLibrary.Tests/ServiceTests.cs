@@ -149,6 +149,31 @@ namespace TransferLibrary.Tests
             Assert.Contains("my song", mail);
         }
 
+        XmlNode Post(string call, params string[] fields)
+        {
+            var body = new HttpPostBodyBuilder.UrlEncoded();
+            for (int i = 0; i < fields.Length; i += 2) body.AddParameter(fields[i], fields[i + 1]);
+            using (var response = FileTransferManager.SyncWebRequest(SupportWebServices.MapPath(call), null, body.PrepareRequestData("POST", false)))
+                return FileTransferManager.ReadXmlStream(response.Stream).DocumentElement;
+        }
+
+        [Fact]
+        public void ResumedUploadReportsItsNewPartsUnderTheirNumbers()
+        {
+            var bytes = TestEnv.RandomBytes(700000, 6);
+            var path = Path.Combine(local, "talk.mp3");
+            File.WriteAllBytes(path, bytes);
+            Func<int, string> md5 = count => string.Concat(System.Security.Cryptography.MD5.Create().ComputeHash(bytes, 0, count).Select(b => b.ToString("x2")));
+            // The file and the first of its three parts were reported before the program ended.
+            var file = Post("mulup/new_up.php", "nazev", "talk.mp3", "MD5", md5(700000), "pocet_casti", "3", "velikost", "700000")["soubor"];
+            Post("mulup/new_part.php", "id[0]", file["id"].InnerText, "cast[0]", "1", "MD5[0]", md5(233334), "retezec[0]", file["retezec"].InnerText, "velikost[0]", "233334");
+
+            var upload = TestEnv.NewManager().AddUpload(path, "talk", 3, new ServerFileKey(file["id"].InnerText, file["retezec"].InnerText), file["server"].InnerText);
+            RunToEnd(upload);
+
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(data, "talk.mp3")));
+        }
+
         [Fact]
         public void EmptyFileUploadsWithItsLink()
         {

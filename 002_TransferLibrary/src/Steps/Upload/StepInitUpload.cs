@@ -86,7 +86,10 @@ namespace TransferLibrary.Steps.Upload
                 // report only new parts
                 FileTransferPart.Upload part = (FileTransferPart.Upload)op;
                 if (!string.IsNullOrEmpty(part.FilePartString))
+                {
+                    partNo++;
                     continue;
+                }
 
                 if (string.IsNullOrEmpty(part.MD5))
                     part.MD5 = GetMD5(fs, part.StartAt, part.Length.Value, pos =>
@@ -115,7 +118,10 @@ namespace TransferLibrary.Steps.Upload
                 // report only new parts
                 FileTransferPart.Upload part = (FileTransferPart.Upload)p;
                 if (!string.IsNullOrEmpty(part.FilePartString))
+                {
+                    partNo++;
                     continue;
+                }
 
                 XmlNode idNode = xml.SelectSingleNode("/new_up/part[cislo_casti='" + partNo + "']/retezec");
                 // A part missing from the reply stops the step, leaving later parts without ids so
