@@ -339,7 +339,7 @@ namespace TransferLibrary
                 }
             }
 
-            public static Download CreateFromFile(Transfer transfer, FileStream fileStream, out long totalLength)
+            public static Download CreateFromFile(Transfer transfer, FileStream fileStream, out long? totalLength)
             {
                 var header = new Header();
 
@@ -356,18 +356,21 @@ namespace TransferLibrary
                 // The stream is left at its end so new data is appended after the bytes already
                 // saved.
                 fileStream.Seek(0, SeekOrigin.End);
-                totalLength = header.TotalLength;
+                // -1 in the header stands for an unknown length or total (see GetPartInfo).
+                totalLength = header.TotalLength < 0 ? (long?)null : header.TotalLength;
+                var length = header.Length < 0 ? (long?)null : header.Length;
 
                 // Example: header Length 5000 with 3000 data bytes present leaves 2000 missing, so
-                // the part resumes as Stopped; 0 or fewer means Finished.
-                var missingBytes = header.Length - remainLength;
-                if (missingBytes > 0)
+                // the part resumes as Stopped; 0 or fewer means Finished. An unknown length resumes
+                // as Stopped.
+                var missingBytes = length - remainLength;
+                if (length == null || missingBytes > 0)
                     Log.WriteLine(LogType.PartFiles, transfer, "#" + header.StartAt + ": missing " + missingBytes + "bytes");
                 else
                     Log.WriteLine(LogType.PartFiles, transfer, "#" + header.StartAt + ": already completed");
 
-                return new Download(transfer, header.StartAt, header.Length, fileStream,
-                    new FileTransferProgress(missingBytes > 0 ? FileTransferPartState.Stopped : FileTransferPartState.Finished, header.Length, remainLength)
+                return new Download(transfer, header.StartAt, length, fileStream,
+                    new FileTransferProgress(length == null || missingBytes > 0 ? FileTransferPartState.Stopped : FileTransferPartState.Finished, length ?? 0, remainLength)
                 ) { HeaderSize = headerSize };
             }
 

@@ -77,6 +77,20 @@ namespace TransferLibrary.Tests
             Assert.Equal(new[] { FileTransferPartState.Stopped, FileTransferPartState.Finished }, states);
         }
 
+        [Fact]
+        public void PartOfUnknownLengthIsTakenUpUnfinished()
+        {
+            var path = Path.Combine(TestEnv.NewFolder(), "file.bin");
+            // The part fetching the whole file of a reply without a length saves -1 for both lengths.
+            WritePart(path + ".part1", Url, 0, -1, -1, 500);
+
+            var transfer = TestEnv.NewManager().AddDownload(Url, path, 2, null, null);
+
+            Assert.Null(transfer.BytesTotal);
+            Assert.Equal(500, transfer.BytesCompleted);
+            Assert.Equal(FileTransferPartState.Stopped, transfer.GetProgress().GetDetails().Single().State);
+        }
+
         [Theory]
         [InlineData("signature")]
         [InlineData("other transfer")]

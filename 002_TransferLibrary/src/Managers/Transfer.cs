@@ -526,7 +526,7 @@ namespace TransferLibrary.Managers {
                 foreach (var file in GetPartFilePaths()) {
                     try {
                         var stream = new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.Write);
-                        long trueLength;
+                        long? trueLength;
                         foundParts.Add(FileTransferPart.Download.CreateFromFile(this, stream, out trueLength));
                         if (length != null) {
                             if (length.Value != trueLength) {
