@@ -623,8 +623,8 @@ namespace TransferLibrary
             private bool TryFinishDownloading(int bytes)
             {
                 // A zero-byte read before the part is complete is treated as the server ending the
-                // stream, never as normal completion.
-                if (bytes == 0)
+                // stream; only a part of unknown length ends normally there.
+                if (bytes == 0 && Length != null)
                 {
                     throw new TransferException("Server stopped data stream!", transfer: Transfer);
                 }
@@ -668,6 +668,12 @@ namespace TransferLibrary
                 Transfer.Measure.History.ReportBytes(bytes);
                 if (finished)
                 {
+                    // The end of a reply without a length gives the part's and the file's length.
+                    if (Length == null)
+                    {
+                        Length = newCompleted;
+                        Transfer.SetLength(newCompleted);
+                    }
                     UpdateProgress(FileTransferPartState.Finished, newCompleted);
                     // Stop runs while connSync is still held by OnRead; the lock is re-entrant on
                     // the same thread.

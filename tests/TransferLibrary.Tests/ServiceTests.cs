@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Xml;
 using FileServiceStub;
 using TransferLibrary.Interfaces;
@@ -90,6 +91,34 @@ namespace TransferLibrary.Tests
             // No part keeps its socket, not even the first one, asked for the whole file.
             TestEnv.WaitFor(() => !IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
                 .Any(c => c.RemoteEndPoint.Port == service.Port && c.State != TcpState.TimeWait), seconds: 5);
+        }
+
+        [Fact]
+        public void ReplyWithoutALengthIsDownloadedToItsEnd()
+        {
+            var bytes = TestEnv.RandomBytes(300000, 7);
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            // A server that sends the file without Content-Length and closes the connection after it.
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                using (var client = server.AcceptTcpClient())
+                using (var stream = client.GetStream())
+                {
+                    var reader = new StreamReader(stream);
+                    while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                    var head = System.Text.Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\n\r\n");
+                    stream.Write(head, 0, head.Length);
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            });
+            SupportWebServices.BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/";
+            var target = Path.Combine(local, "raw.bin");
+
+            RunToEnd(TestEnv.NewManager().AddDownload(SupportWebServices.BaseUrl + "profi.php?id=1&retezec=ab&ticket=cd", target, 1, null, null));
+            server.Stop();
+
+            Assert.Equal(bytes, File.ReadAllBytes(target));
         }
 
         /// <summary>
