@@ -802,7 +802,7 @@ namespace TransferLibrary
                         UpdateProgress(FileTransferPartState.Progress, Progress.BytesCompleted);
 
                         readStream = ((BandwidthControlledStream)request.Stream);
-                        readStream.ReadSpeed.BytesPerSecond = 20000;
+                        readStream.ReadSpeed.BytesPerSecond = bytesPerSecond;
                         
                         ((WatchedStream)request.Stream).BeforeRead += (s, e) =>
                         {
