@@ -53,10 +53,10 @@ namespace TransferLibrary
         }
         public BandWidthManager(int bytesPerSecond)
         {
-            BytesPerSecond = bytesPerSecond;
             CheckpointSeconds = 0.1;
             nextCheckpoint = DateTime.Now;
             dataLimit = int.MaxValue;
+            BytesPerSecond = bytesPerSecond;
         }
 
         public double CheckpointSeconds { get; set; }
@@ -89,7 +89,7 @@ namespace TransferLibrary
                     else
                     {
                         // we don't need to wait, so transfer the data. Still high overload
-                        dataDemanded = (int)-(overuse - 1) * dataLimit;
+                        dataDemanded = (int)(-(overuse - 1) * dataLimit);
                     }
 
                     // Set next checkpoint

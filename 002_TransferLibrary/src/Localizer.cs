@@ -102,7 +102,7 @@ namespace TransferLibrary
 
         public string FormatBytesIso(long bytes)
         {
-            return FormatBytes(bytes, isoByteUnits, 1000);
+            return FormatBytes(bytes, isoByteUnits, 1024);
         }
 
         private string FormatBytes(long bytes, string[] units, int multiplier)
