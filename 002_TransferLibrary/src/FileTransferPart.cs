@@ -284,9 +284,9 @@ namespace TransferLibrary
                 public long Load(Stream readStream)
                 {
                     byte[] sig = Encoding.ASCII.GetBytes(SIGNATURE);
-                    // The smallest accepted file must hold the signature plus four more bytes;
-                    // shorter files are rejected before anything is read.
-                    if (readStream.Length < sig.Length + 4) throw new TransferException(TransferExceptionType.UnexpectedEndOfFile);
+                    // The smallest accepted file must hold the signature plus the eight bytes of the
+                    // header length; shorter files are rejected before anything is read.
+                    if (readStream.Length < sig.Length + 8) throw new TransferException(TransferExceptionType.UnexpectedEndOfFile);
 
                     byte[] readSig = new byte[sig.Length];
                     int sigLength = readStream.Read(readSig, 0, readSig.Length);

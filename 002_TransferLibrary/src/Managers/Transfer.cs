@@ -524,10 +524,11 @@ namespace TransferLibrary.Managers {
 
                 long? length = null;
                 foreach (var file in GetPartFilePaths()) {
+                    FileStream stream = null;
                     try {
-                        var stream = new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.Write);
+                        stream = new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.Write);
                         long? trueLength;
-                        foundParts.Add(FileTransferPart.Download.CreateFromFile(this, stream, out trueLength));
+                        var part = FileTransferPart.Download.CreateFromFile(this, stream, out trueLength);
                         if (length != null) {
                             if (length.Value != trueLength) {
                                 throw new TransferException(TransferExceptionType.InconsistentTotalSizeInfo);
@@ -536,8 +537,11 @@ namespace TransferLibrary.Managers {
                         else {
                             length = trueLength;
                         }
+                        foundParts.Add(part);
                     }
                     catch (Exception exc) {
+                        // A fragment that is not taken up is closed, so its file is not left locked.
+                        if (stream != null) stream.Dispose();
                         Log.WriteLine(LogType.PartFiles, (Transfer)this, "Error while loading fragment " + file + ": " + exc.Message);
                     }
                 }
