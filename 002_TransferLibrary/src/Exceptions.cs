@@ -53,7 +53,7 @@ namespace TransferLibrary
                 // Only an XML POST body held in a MemoryStream is printed, decoded as UTF-8.
                 if (Request.Method == "POST" && Request.ContentType == "text/xml" && Request.Stream is MemoryStream)
                 {
-                    var data = ((MemoryStream)Request.Stream).GetBuffer();
+                    var data = ((MemoryStream)Request.Stream).ToArray();
                     sb.AppendLine(Encoding.UTF8.GetString(data));
                 }
             }

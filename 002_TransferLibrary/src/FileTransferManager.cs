@@ -125,7 +125,7 @@ namespace TransferLibrary
         public string ContentData { get; set; }
 
         public StreamXmlException(XmlDocument doc, Exception exc)
-            : this(doc.ToString(), exc)
+            : this(doc.OuterXml, exc)
         {
         }
         /// <summary>

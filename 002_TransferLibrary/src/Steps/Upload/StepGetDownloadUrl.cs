@@ -38,9 +38,9 @@ namespace TransferLibrary.Steps.Upload
             using (HttpMessage.Response response = FileTransferManager.SyncWebRequest(SupportWebServices.MapPath("mulup/generate_link.php"), null, request))
             {
                 XmlDocument xml = FileTransferManager.ReadXmlStream(response.Stream, (int)response.ContentLength);
-                // An empty link is reported as a server error and stops the transfer, leaving the
-                // link unset.
-                string downloadUrl = xml.SelectSingleNode("/new_up/link").InnerText;
+                // An empty or missing link is reported as a server error and stops the transfer,
+                // leaving the link unset.
+                string downloadUrl = xml.SelectSingleNode("/new_up/link")?.InnerText;
                 if (!IsDownloadUrl(downloadUrl))
                 {
                     Transfer.StopOnServerError("Invalid download url!", xml);

@@ -187,8 +187,9 @@ namespace TransferLibrary.Steps.Upload
             urlEncMsg.AddParameter("partnerske_id", FileTransferManager.PartnerID);
 
             HttpMessage.Request request = urlEncMsg.PrepareRequestData("POST", false);
-            HttpMessage.Response response = FileTransferManager.SyncWebRequest(SupportWebServices.MapPath("mulup/new_up.php"), null, request);
-            XmlDocument xml = FileTransferManager.ReadXmlStream(response.Stream, (int)response.ContentLength);
+            XmlDocument xml;
+            using (HttpMessage.Response response = FileTransferManager.SyncWebRequest(SupportWebServices.MapPath("mulup/new_up.php"), null, request))
+                xml = FileTransferManager.ReadXmlStream(response.Stream, (int)response.ContentLength);
 
             Transfer.ServerKey = new ServerFileKey(xml.SelectSingleNode("/new_up/soubor/id").InnerText, 
                 xml.SelectSingleNode("/new_up/soubor/retezec").InnerText);
