@@ -313,8 +313,9 @@ namespace TransferLibrary
 
         public int IndexOf(AdvancedRow<T> item)
         {
-            // Constant-time lookup from the cached position; throws for a row not in this list.
-            return index[item];
+            // Constant-time lookup from the cached position; -1 for a row not in this list.
+            int i;
+            return index.TryGetValue(item, out i) ? i : -1;
         }
 
         public void Insert(int i, AdvancedRow<T> item)
