@@ -23,7 +23,7 @@ namespace TransferLibrary.Managers
         private bool allDoneState = true;
         private readonly object allDoneSync = new object();
 
-        public event EventHandler AddDoneChanged;
+        public event EventHandler AllDoneChanged;
 
         protected RunningInstancesManager()
         {
@@ -34,7 +34,7 @@ namespace TransferLibrary.Managers
         protected abstract void LogMessage(T item, string msg, params object[] param);
 
         protected abstract IEnumerable<T> GetItems();
-        protected abstract bool IsRunnning(T item);
+        protected abstract bool IsRunning(T item);
         protected abstract bool ReadyToRun(T item);
 
         protected abstract void Run(T item);
@@ -59,9 +59,9 @@ namespace TransferLibrary.Managers
 
                 // Raised outside the lock and only on an actual change; the sender and args are
                 // always null.
-                if (AddDoneChanged != null)
+                if (AllDoneChanged != null)
                 {
-                    AddDoneChanged(null, null);
+                    AllDoneChanged(null, null);
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace TransferLibrary.Managers
         {
             var instanceId = (long)instance;
             var iteration = 0;
-            var checkpointIteration = string.Format("Checkpoint {0}-{1}", GetType().Name, instanceId);
+            var checkpointName = string.Format("Checkpoint {0}-{1}", GetType().Name, instanceId);
 
             lock (passSync)
             {
@@ -110,7 +110,7 @@ namespace TransferLibrary.Managers
 
                     while (state.RepeatRequested)
                     {
-                        var checkPointIteration = string.Format("{0}:{1}", checkpointIteration, iteration++);
+                        var checkPointIteration = string.Format("{0}:{1}", checkpointName, iteration++);
 
                         state.OnRepeating();
 
@@ -159,13 +159,13 @@ namespace TransferLibrary.Managers
 
                 // A ready item counts against the limit only once it is added to runningItems; a
                 // running item that no longer fits is stopped but still counted for this pass.
-                var startedn = ReadyToRun(item) && runningItems.Count < possibleInstancesCount;
-                var runningn = IsRunnning(item);
+                var shouldRun = ReadyToRun(item) && runningItems.Count < possibleInstancesCount;
+                var running = IsRunning(item);
 
-                if (runningn)
+                if (running)
                 {
                     runningItems.Add(item);
-                    if (!startedn)
+                    if (!shouldRun)
                     {
                         LogMessage("{0}: item stop {1}", checkPointIteration, item);
                         Stop(item);
@@ -173,7 +173,7 @@ namespace TransferLibrary.Managers
                 }
                 else
                 {
-                    if (startedn)
+                    if (shouldRun)
                     {
                         runningItems.Add(item);
                         LogMessage("{0}: item start {1}", checkPointIteration, item);

@@ -31,7 +31,7 @@ namespace TransferLibrary.Managers
             item.StartNextStep();
         }
 
-        protected override bool IsRunnning(Transfer item)
+        protected override bool IsRunning(Transfer item)
         {
             // A transfer counts as running whenever it has a current step, whatever its desired
             // state.
