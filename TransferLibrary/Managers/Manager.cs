@@ -15,9 +15,9 @@ namespace TransferLibrary.Managers
         public event EventHandler<TransferEventArgs> TransferChanged;
         protected virtual void OnTransferChanged(ITransfer transfer)
         {
-            var x = TransferChanged;
-            if (x != null)
-                x(this, new TransferEventArgs(transfer));
+            var handler = TransferChanged;
+            if (handler != null)
+                handler(this, new TransferEventArgs(transfer));
         }
 
         public event EventHandler<ExceptionEventArgs> ExceptionThrown;

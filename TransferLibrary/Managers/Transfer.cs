@@ -207,8 +207,7 @@ namespace TransferLibrary.Managers {
                     foreach (var p in currentParts
                         .Where(p => p.StartAt == start && p.Length == null)) {
 
-                        var part = p;
-                        part.Length = (end - start);
+                        p.Length = end - start;
                     }
                 }
             }
@@ -232,9 +231,8 @@ namespace TransferLibrary.Managers {
             }
 
             foreach (var p in newParts) {
-                var part = p;
                 if (p.Length != null && p.StartAt + p.Length.Value <= fileSize) {
-                    part.UpdateProgress(FileTransferPartState.Finished, p.Length.Value);
+                    p.UpdateProgress(FileTransferPartState.Finished, p.Length.Value);
                 }
             }
 
@@ -329,7 +327,7 @@ namespace TransferLibrary.Managers {
         }
 
         public void StopOnError(Exception exc) {
-            Log.WriteLine(LogType.ProcessManagement, (Transfer)this, "Stopping on error: " + exc.Message);
+            Log.WriteLine(LogType.ProcessManagement, this, "Stopping on error: " + exc.Message);
 
             lock (desiredStateSync) {
                 var te = TransferException.UnPack(exc);
@@ -343,7 +341,7 @@ namespace TransferLibrary.Managers {
             }
 
             if (StepRetryAfterError.IsPermanentException(exc)) {
-                Log.WriteLine(LogType.ProcessManagement, (Transfer)this, "Stopping entire transfer...");
+                Log.WriteLine(LogType.ProcessManagement, this, "Stopping entire transfer...");
                 DesiredState = FileTransferDesiredState.Stop;
             }
             else {
@@ -361,11 +359,11 @@ namespace TransferLibrary.Managers {
         }
 
         public void StopCurrentStepAndContinue() {
-            var sb = GetCurrentStep();
+            var step = GetCurrentStep();
 
-            if (sb != null) {
-                Log.WriteLine(LogType.ProcessManagement, this, "Stopping current step... {0}", sb);
-                sb.AbortAsync();
+            if (step != null) {
+                Log.WriteLine(LogType.ProcessManagement, this, "Stopping current step... {0}", step);
+                step.AbortAsync();
             }
             else {
                 Log.WriteLine(LogType.ProcessManagement, this, "Stopping current step... nothing to stop");
@@ -405,13 +403,12 @@ namespace TransferLibrary.Managers {
                 sb.AppendFormat(format, part.StartAt.ToString().PadLeft(10),
                     part.Length.TryGet(l => l.ToString(), "?").PadLeft(10),
                     cp.BytesCompleted.ToString().PadLeft(10),
-                    part.Length.TryGet(l => (l - cp.BytesCompleted).ToString(), "?").ToString().PadLeft(10),
+                    part.Length.TryGet(l => (l - cp.BytesCompleted).ToString(), "?").PadLeft(10),
                     cp.State.ToString().PadLeft(10)
                     );
                 sb.AppendLine();
             }
-            var r = sb.ToString();
-            return r;
+            return sb.ToString();
         }
 
         private void OnCurrentStepFinished() {
@@ -542,7 +539,7 @@ namespace TransferLibrary.Managers {
                     catch (Exception exc) {
                         // A fragment that is not taken up is closed, so its file is not left locked.
                         if (stream != null) stream.Dispose();
-                        Log.WriteLine(LogType.PartFiles, (Transfer)this, "Error while loading fragment " + file + ": " + exc.Message);
+                        Log.WriteLine(LogType.PartFiles, this, "Error while loading fragment " + file + ": " + exc.Message);
                     }
                 }
 
