@@ -11,14 +11,14 @@ namespace TransferLibrary.Managers
         /// </summary>
         public static string GetExceptionMessage(Exception exc)
         {
-            var remoteExc = exc;
-            while (remoteExc.InnerException != null) remoteExc = remoteExc.InnerException;
+            var innermostExc = exc;
+            while (innermostExc.InnerException != null) innermostExc = innermostExc.InnerException;
             var knownExc = exc as KnownExceptionBase;
             if (knownExc != null)
             {
                 return GetReasonText(knownExc.Reason, knownExc.Message);
             }
-            else return remoteExc.Message;
+            else return innermostExc.Message;
         }
 
         /// <summary>

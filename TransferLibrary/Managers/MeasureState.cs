@@ -65,9 +65,7 @@ namespace TransferLibrary.Managers
                     measuredTotalTime += DateTime.Now - lastMeasureStart;
                 }
 
-                var bytesCompleted = transfer.BytesCompleted;
-
-                measuredBytes = bytesCompleted - originalMeasuredBytes;
+                measuredBytes = transfer.BytesCompleted - originalMeasuredBytes;
 
                 // Under one second of measured time gives no estimate, which also avoids dividing
                 // by zero.
@@ -102,9 +100,7 @@ namespace TransferLibrary.Managers
                     measuredTotalTime += DateTime.Now - lastMeasureStart;
                 }
 
-                var bytesCompleted = transfer.BytesCompleted;
-
-                measuredBytes = bytesCompleted - originalMeasuredBytes;
+                measuredBytes = transfer.BytesCompleted - originalMeasuredBytes;
 
                 if (measuredTotalTime.TotalSeconds < 1)
                     return null;
