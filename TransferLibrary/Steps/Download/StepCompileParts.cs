@@ -69,15 +69,15 @@ namespace TransferLibrary.Steps.Download
 
                     // Non-zero only when resuming inside a part, e.g. output at 150 in a part
                     // starting at 100 skips the first 50 bytes of its data.
-                    long partDownLoaded = fsOut.Position - part.StartAt;
+                    long partDownloaded = fsOut.Position - part.StartAt;
                     // skip copied bytes
-                    partFileIn.Position += partDownLoaded;
+                    partFileIn.Position += partDownloaded;
 
                     // write
                     int read;
                     while ((read = partFileIn.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        partDownLoaded += read;
+                        partDownloaded += read;
 
                         fsOut.Write(buffer, 0, read);
                         // The fraction of the whole file written so far; a zero or missing total
@@ -88,9 +88,9 @@ namespace TransferLibrary.Steps.Download
                         if (Aborted) return;
                     }
 
-                    if (partDownLoaded != part.Length)
+                    if (partDownloaded != part.Length)
                         throw new ApplicationException(
-                            string.Format("Mismatch part downloaded bytes with part length (#{0}, {1} <> {2})!", part.StartAt, partDownLoaded, part.Length)); 
+                            string.Format("Mismatch part downloaded bytes with part length (#{0}, {1} <> {2})!", part.StartAt, partDownloaded, part.Length)); 
 
                 }
 

@@ -181,7 +181,7 @@ namespace TransferLibrary.Steps.Upload
             urlEncMsg.AddParameter("popis", Transfer.Description);
             urlEncMsg.AddParameter("text", null);
             // Hashing the whole file fills the first half of this step's progress.
-            urlEncMsg.AddParameter("MD5", GetMD5(fs, 0, fs.Length, pos => SetCompleted((double)pos / (double)(fs.Length * 2))));
+            urlEncMsg.AddParameter("MD5", GetMD5(fs, 0, fs.Length, pos => SetCompleted((double)pos / (fs.Length * 2))));
             urlEncMsg.AddParameter("pocet_casti", Transfer.Parts.Length.ToString());
             urlEncMsg.AddParameter("velikost", fs.Length.ToString());
             urlEncMsg.AddParameter("partnerske_id", FileTransferManager.PartnerID);
