@@ -134,7 +134,7 @@ namespace TranferManager
             set { RegStore.SetInt("MaxUploadBytesPerSecond", value); }
         }
 
-        public bool NotifyTransferCompletedByBaloon
+        public bool NotifyTransferCompletedByBalloon
         {
             get { return RegStore.GetBool("NotifyTransferCompletedByBaloon") ?? true; }
             set { RegStore.SetBool("NotifyTransferCompletedByBaloon", value); }

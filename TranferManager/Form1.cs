@@ -337,7 +337,7 @@ namespace TranferManager
         {
             var cfg = ConfigStore.Get();
 
-            if (cfg.NotifyTransferCompletedByBaloon)
+            if (cfg.NotifyTransferCompletedByBalloon)
             {
                 notifyIcon1.ShowBalloonTip(10000,
                     Properties.Resources.NotifyDownloadCompletedTitle,

@@ -151,7 +151,7 @@ namespace TranferManager
             var language = config.Language;
             languageCombo.SelectedIndex = language == null ? 0 : GetLocalizer(language) == Localizer.Czech ? 2 : 1;
             folderSelect.Folder = config.DefaultDownloadFolder ?? Program.DefaultFolder;
-            balloonCheck.Checked = config.NotifyTransferCompletedByBaloon;
+            balloonCheck.Checked = config.NotifyTransferCompletedByBalloon;
             beepCheck.Checked = config.NotifyTransferCompletedByBeep;
             maxRunningBox.Value = Clamp(maxRunningBox, config.MaxRunningTransfers);
             threadsBox.Value = Clamp(threadsBox, config.MaxThreadsPerFile);
@@ -207,7 +207,7 @@ namespace TranferManager
             config.Password = password;
             config.Language = languages[languageCombo.SelectedIndex];
             config.DefaultDownloadFolder = folder;
-            config.NotifyTransferCompletedByBaloon = balloonCheck.Checked;
+            config.NotifyTransferCompletedByBalloon = balloonCheck.Checked;
             config.NotifyTransferCompletedByBeep = beepCheck.Checked;
             config.MaxRunningTransfers = (int)maxRunningBox.Value;
             config.MaxThreadsPerFile = (int)threadsBox.Value;

@@ -52,7 +52,7 @@ namespace TranferManager.Tests
                 Assert.Equal("friend@example.com", config.UploadSaveToEmail);
                 Assert.Null(config.PartnerId);
                 Assert.True(config.NotifyTransferCompletedByBeep);
-                Assert.False(config.NotifyTransferCompletedByBaloon);
+                Assert.False(config.NotifyTransferCompletedByBalloon);
                 Assert.Equal("secret", config.Password);
                 // In use at once.
                 Assert.Equal(folder, Priv.GetStatic("TranferManager.Program", "DefaultFolder"));
