@@ -75,7 +75,7 @@ namespace TranferManager
             // 
             this.refreshTimer.Enabled = true;
             this.refreshTimer.Interval = 500;
-            this.refreshTimer.Tick += new System.EventHandler(this.timer1_Tick);
+            this.refreshTimer.Tick += new System.EventHandler(this.refreshTimer_Tick);
             // 
             // flowLayoutPanel1
             // 

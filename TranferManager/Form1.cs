@@ -375,7 +375,7 @@ namespace TranferManager
         /// Runs on the GUI thread every 500 ms. Any error is reported instead of stopping later
         /// ticks.
         /// </summary>
-        private void timer1_Tick(object sender, EventArgs e)
+        private void refreshTimer_Tick(object sender, EventArgs e)
         {
             if (!IsHandleCreated)
                 return;
