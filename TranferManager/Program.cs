@@ -187,8 +187,8 @@ namespace TranferManager
             var kbe = exc as KnownExceptionBase;
             if (kbe != null)
             {
-                string str = Managers.Common.GetReasonText(kbe.Reason, kbe.Message);
-                ErrorWithDetail(string.Format(str, exc.Message), exc.ToString());
+                string reasonText = Managers.Common.GetReasonText(kbe.Reason, kbe.Message);
+                ErrorWithDetail(string.Format(reasonText, exc.Message), exc.ToString());
             }
             else
             {
@@ -198,11 +198,11 @@ namespace TranferManager
 
         public static void ErrorWithDetail(string msg, string detail)
         {
-            Action d = () => ErrorDetail.Show(msg, detail);
+            Action show = () => ErrorDetail.Show(msg, detail);
             if (MainForm != null && MainForm.IsHandleCreated)
-                MainForm.RunInGUIThread(d, true);
+                MainForm.RunInGUIThread(show, true);
             else
-                d();
+                show();
         }
 
         public static bool Confirm(string label, string msg, params object[] args)
