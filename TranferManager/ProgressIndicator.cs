@@ -52,32 +52,31 @@ namespace TranferManager
                     for (int i = 0; i < prog.Length; i++)
                     {
                         var pt = prog[i];
-                        Brush pen;
-                        var st = pt.State;
+                        Brush brush;
                         // Parts that are still connecting are drawn darker than parts that are
                         // transferring.
-                        if (st == FileTransferPartState.Starting) pen = Brushes.Navy; else pen = Brushes.Blue;
-                        var absDiffStart = (int)(pos / widthRatio);
-                        var absDiffEnd = (int)((pos + pt.Weight) / widthRatio);
+                        if (pt.State == FileTransferPartState.Starting) brush = Brushes.Navy; else brush = Brushes.Blue;
+                        var partStart = (int)(pos / widthRatio);
+                        var partEnd = (int)((pos + pt.Weight) / widthRatio);
                         // Parts narrower than one pixel are skipped, but their weight still
                         // advances pos.
-                        if (absDiffEnd > absDiffStart)
+                        if (partEnd > partStart)
                         {
                             // Completed is a fraction of the part, so the filled end is pos plus
                             // Completed × Weight, scaled to pixels.
-                            var trEnd = (int)((pos + pt.Completed * pt.Weight) / widthRatio);
-                            var wd = trEnd - absDiffStart + 1;
+                            var filledEnd = (int)((pos + pt.Completed * pt.Weight) / widthRatio);
+                            var filledWidth = filledEnd - partStart + 1;
                             // The +1 above would paint one pixel for a part that has not started;
                             // this makes it zero.
                             if (pt.Completed == 0)
-                                wd = 0;
-                            if (wd > 0)
+                                filledWidth = 0;
+                            if (filledWidth > 0)
                             {
-                                g.FillRectangle(pen, absDiffStart, 0, wd, rect.Height);
+                                g.FillRectangle(brush, partStart, 0, filledWidth, rect.Height);
                             }
-                            if (trEnd < absDiffEnd)
+                            if (filledEnd < partEnd)
                             {
-                                g.FillRectangle(Brushes.White, absDiffStart + wd, 0, absDiffEnd - trEnd, rect.Height);
+                                g.FillRectangle(Brushes.White, partStart + filledWidth, 0, partEnd - filledEnd, rect.Height);
                             }
                         }
                         pos += pt.Weight;
