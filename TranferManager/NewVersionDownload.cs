@@ -98,8 +98,7 @@ namespace TranferManager
                         // informs and then installs.
                         if (!e.IsUpdateRequired)
                         {
-                            var sz = e.UpdateSizeBytes;
-                            DialogResult dr = MessageBox.Show(string.Format(Resources.UpdateStateNewVersionAvailable, Localizer.Instance.FormatBytes(sz)), Resources.UpdateStateNewVersionLabel, MessageBoxButtons.YesNo);
+                            DialogResult dr = MessageBox.Show(string.Format(Resources.UpdateStateNewVersionAvailable, Localizer.Instance.FormatBytes(e.UpdateSizeBytes)), Resources.UpdateStateNewVersionLabel, MessageBoxButtons.YesNo);
                             if (DialogResult.Yes == dr)
                             {
                                 BeginUpdate();
@@ -136,9 +135,9 @@ namespace TranferManager
         private void ad_UpdateProgressChanged(object sender, DeploymentProgressChangedEventArgs e)
         {
             Localizer.SetupThread();
-            string uc = string.Format(Resources.UpdateStateDownloadUpdateProgress, Localizer.Instance.FormatBytes(e.BytesCompleted), Localizer.Instance.FormatBytes(e.BytesTotal), e.ProgressPercentage);
+            string progressText = string.Format(Resources.UpdateStateDownloadUpdateProgress, Localizer.Instance.FormatBytes(e.BytesCompleted), Localizer.Instance.FormatBytes(e.BytesTotal), e.ProgressPercentage);
             progressBar1.Value = e.ProgressPercentage;
-            activityLabel.Text = uc;
+            activityLabel.Text = progressText;
         }
 
         private void ad_UpdateCompleted(object sender, AsyncCompletedEventArgs e)
