@@ -58,7 +58,7 @@ namespace TranferManager
             // 
             resources.ApplyResources(this.filePathBox, "filePathBox");
             this.filePathBox.Name = "filePathBox";
-            this.filePathBox.TextChanged += new System.EventHandler(this.saveAsBox_TextChanged);
+            this.filePathBox.TextChanged += new System.EventHandler(this.filePathBox_TextChanged);
             // 
             // label2
             // 

@@ -81,7 +81,7 @@ namespace TranferManager
 
                 foreach (string path in paths)
                 {
-                    ITransferUpload up = manager.AddUpload(path, multiDescrBox.Text, (int)GetPrefferedPartCount(path), null, null);
+                    ITransferUpload up = manager.AddUpload(path, multiDescrBox.Text, (int)GetPreferredPartCount(path), null, null);
                     up.DesiredState = TransferLibrary.FileTransferDesiredState.Run;
                 }
                 
@@ -94,17 +94,17 @@ namespace TranferManager
             this.DialogResult = DialogResult.Cancel;
         }
 
-        private void saveAsBox_TextChanged(object sender, EventArgs e)
+        private void filePathBox_TextChanged(object sender, EventArgs e)
         {
             if (File.Exists(filePathBox.Text))
             {
                 // Only an existing path gets a suggestion. While the user is typing a partial
                 // path, the current part count is left as it is.
-                partCountBox.Value = GetPrefferedPartCount(filePathBox.Text);
+                partCountBox.Value = GetPreferredPartCount(filePathBox.Text);
             }
         }
 
-        private long GetPrefferedPartCount(string path)
+        private long GetPreferredPartCount(string path)
         {
             long len = new FileInfo(path).Length;
             // Integer division plus one means any file gets at least one part. Examples: 0 bytes
