@@ -251,8 +251,7 @@ namespace TranferManager
                     // Blank lines are dropped here, and RunMultiple also skips empty ones.
                     String[] urls = urlsBox.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
-					bool execute = RunMultiple(manager, urls, folderSelect.Folder, Properties.Resources.ErrorDownloadNoURL);
-                    if (!execute)
+					if (!RunMultiple(manager, urls, folderSelect.Folder, Properties.Resources.ErrorDownloadNoURL))
 	                    return;
                 }
                 else if (tabCtrl.SelectedTab == startedDownloadsTab)

@@ -51,10 +51,9 @@ namespace TranferManager
 
         private void DownloadButtonClick(object sender, EventArgs e)
         {
-            var task = NewDownloadForm.RunMultiple(manager, searchControl.GetSelection().Select(f => f.Url).ToArray(), targetFolderSelect.Folder, Resources.ErrorDownloadNoFiles);
             // The dialog closes with OK only when RunMultiple returns true; otherwise it stays
             // open so the user can adjust the selection or folder.
-            if (task)
+            if (NewDownloadForm.RunMultiple(manager, searchControl.GetSelection().Select(f => f.Url).ToArray(), targetFolderSelect.Folder, Resources.ErrorDownloadNoFiles))
             {
                 DialogResult = DialogResult.OK;
             }
