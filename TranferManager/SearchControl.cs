@@ -136,9 +136,9 @@ namespace TranferManager
 				int firstRow = (e.PageFrom - 1) * DataPageSize;
 				// Trims the page so it never writes past the array, as when the total shrank
 				// between pages.
-				int lastRow = firstRow + e.Data.Length > gridData.Length ?
+				int rowCount = firstRow + e.Data.Length > gridData.Length ?
 					gridData.Length - firstRow : e.Data.Length;
-				for (int i = 0; i < lastRow; i++)
+				for (int i = 0; i < rowCount; i++)
 				{
 					gridData[firstRow + i] = e.Data[i];
 				}
