@@ -221,14 +221,14 @@ namespace TranferManager.UI
 			for (int i = 0; i < grid.Rows.Count; i++)
 			{
 				DataGridViewRow row = grid.Rows[i];
-				DataGridViewCell stateCel = row.Cells[stateCol.Name];
+				DataGridViewCell stateCell = row.Cells[stateCol.Name];
 
 				bool isUnderAction = GetViewActionFor(GetRowData(row)) != null;
 				// The state cell is underlined when clicking it would do something, matching the
 				// hand cursor set in grid_CellMouseEnter. A new font is made only when that changes.
 				var fontStyle = isUnderAction ? FontStyle.Underline : FontStyle.Regular;
-				if (stateCel.Style.Font == null || stateCel.Style.Font.Style != fontStyle)
-					stateCel.Style.Font = new Font(grid.DefaultCellStyle.Font, fontStyle);
+				if (stateCell.Style.Font == null || stateCell.Style.Font.Style != fontStyle)
+					stateCell.Style.Font = new Font(grid.DefaultCellStyle.Font, fontStyle);
 			}
 			// A refresh can end a transfer's retry countdown and so take its row away.
 			list.ToArray().ForEach(r => r.Component.Refresh());
@@ -311,10 +311,10 @@ namespace TranferManager.UI
 		}
 		private void ShowURL(ITransferUpload transfer)
 		{
-			UploadLink url = new UploadLink();
-			if (url.PrepareURL(transfer))
+			UploadLink linkForm = new UploadLink();
+			if (linkForm.PrepareURL(transfer))
 			{
-				url.ShowDialog();
+				linkForm.ShowDialog();
 			}
 		}
 		private void OpenFile(ITransfer transfer)
