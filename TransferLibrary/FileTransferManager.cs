@@ -40,7 +40,7 @@ namespace TransferLibrary
         internal static object SaveFileSync = new object();
 
         #region synchronized webrequest
-        private static readonly object syncSyncWebRequestLck = new object();
+        private static readonly object syncWebRequestLock = new object();
         /// <summary>
         /// The lock plus a 100 ms pause spaces out concurrent callers. A null conn becomes a new
         /// XML connection with the shared cookies, and a null request becomes a bodyless GET.
@@ -57,7 +57,7 @@ namespace TransferLibrary
             if (request == null) request = new HttpMessage.Request(null, "GET");
 
             // IT IS HIGHLY RECOMMENDED THAT THIS METHOD IS ALWAYS LOCKED
-            lock (syncSyncWebRequestLck)
+            lock (syncWebRequestLock)
             {
                 var response = conn.Send(url, request);
 

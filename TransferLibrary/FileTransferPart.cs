@@ -92,7 +92,7 @@ namespace TransferLibrary
             get { return length; }
             set { length = value; }
         }
-        public int TrasferBlockSize
+        public int TransferBlockSize
         {
             get { return 1024; }
         }
@@ -503,7 +503,7 @@ namespace TransferLibrary
                     // A zero ContentLength finishes the part immediately with nothing to read.
                     if (response.ContentLength != 0)
                     {
-                        buffer = new byte[TrasferBlockSize];
+                        buffer = new byte[TransferBlockSize];
                         lock (connSync)
                         {
                             DownloadAsync();
@@ -533,7 +533,7 @@ namespace TransferLibrary
                     {
                         var stream = readStream;
                         if (stream == null) return;
-                        int cnt = TrasferBlockSize;
+                        int cnt = TransferBlockSize;
                         Log.WriteLine(LogType.NetworkStream, this, string.Format("Reading {0} bytes...", cnt));
                         bytes = stream.Read(buffer, 0, cnt);
                     }
@@ -549,7 +549,7 @@ namespace TransferLibrary
             {
                 try
                 {
-                    int cnt = TrasferBlockSize;
+                    int cnt = TransferBlockSize;
                     Log.WriteLine(Managers.LogType.NetworkStream, this, string.Format("Reading {0} bytes...", cnt));
                     // Each block read gets its own controller, so the timeout covers one read
                     // rather than the whole part.
