@@ -402,12 +402,12 @@ namespace TransferLibrary
                         }
 
                         UpdateProgress(FileTransferPartState.Starting, Progress.BytesCompleted);
-                        var currentConn = conn = HttpConnection.Create(HttpTransferType.Binary);
+                        conn = HttpConnection.Create(HttpTransferType.Binary);
                         conn.Redirected += OnRedirect;
                         Log.WriteLine(LogType.NetworkStream, this, "Downloading at #" + StartAt + (Length == null ? null : " (" + (Length.Value - progress.BytesCompleted) + "B)"));
                         Log.WriteLine(LogType.NetworkStream, this, request.ToString());
 
-                        currentAsyncProcess = new FileTransferPart.Download.AsyncProcessState(this);
+                        currentAsyncProcess = new AsyncProcessState(this);
                         Log.WriteLine(LogType.NetworkStream, this, "Created controller {0}", RuntimeHelpers.GetHashCode(currentAsyncProcess));
                         conn.BeginSend(Transfer.ServerUrl, request, OnResponse, currentAsyncProcess);
                     }
@@ -553,7 +553,7 @@ namespace TransferLibrary
                     Log.WriteLine(Managers.LogType.NetworkStream, this, string.Format("Reading {0} bytes...", cnt));
                     // Each block read gets its own controller, so the timeout covers one read
                     // rather than the whole part.
-                    currentAsyncProcess = new FileTransferPart.Download.AsyncProcessState(this);
+                    currentAsyncProcess = new AsyncProcessState(this);
                     Log.WriteLine(LogType.NetworkStream, this, "Created controller {0}", RuntimeHelpers.GetHashCode(currentAsyncProcess));
                     IAsyncResult iasres = readStream.BeginRead(buffer, 0, cnt, OnRead, currentAsyncProcess);
                     Log.WriteLine(LogType.NetworkStream, this, "BeginRead returned async {0}", RuntimeHelpers.GetHashCode(iasres));
@@ -695,8 +695,7 @@ namespace TransferLibrary
                     // receives data leaves no file.
                     if (clientStream == null)
                     {
-                        var fileStream = CreateNewPartStream();
-                        clientStream = fileStream;
+                        clientStream = CreateNewPartStream();
                         Log.WriteLine(LogType.PartFiles, this, "client stream created");
                     }
                     return clientStream;
@@ -809,8 +808,8 @@ namespace TransferLibrary
                             Transfer.Measure.History.ReportBytes(e.Bytes);
                             UpdateProgress(Progress.State, Progress.BytesCompleted + e.Bytes);
                         };
-                        var currentConn = client = HttpConnection.Create(HttpTransferType.Binary);
-                        currentConn.BeginSend(url, request, OnDataSent, null);
+                        client = HttpConnection.Create(HttpTransferType.Binary);
+                        client.BeginSend(url, request, OnDataSent, null);
                         Log.WriteLine(LogType.NetworkStream, this, "#" + PartIndex + ": upload started at #" + StartAt);
                     }
                     return true;
