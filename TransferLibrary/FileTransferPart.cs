@@ -324,15 +324,15 @@ namespace TransferLibrary
                     writeStream.Write(sig, 0, sig.Length);
                     // The header is serialized into memory first because its byte length must be
                     // written before it.
-                    var bsHeaderLength = new MemoryStream();
-                    SerializeHeader(new BinaryWriter(bsHeaderLength));
+                    var headerStream = new MemoryStream();
+                    SerializeHeader(new BinaryWriter(headerStream));
 
                     var bwHeaderLength = new BinaryWriter(writeStream);
                     //write header length
-                    bwHeaderLength.Write(bsHeaderLength.Length);
+                    bwHeaderLength.Write(headerStream.Length);
                     bwHeaderLength.Flush();
                     //write header
-                    writeStream.Write(bsHeaderLength.ToArray(), 0, (int)bsHeaderLength.Length);
+                    writeStream.Write(headerStream.ToArray(), 0, (int)headerStream.Length);
                     // The returned position is the size of signature, length field and header
                     // together, so data written next starts at offset 0 of the part's range.
                     return writeStream.Position;
@@ -555,8 +555,8 @@ namespace TransferLibrary
                     // rather than the whole part.
                     currentAsyncProcess = new AsyncProcessState(this);
                     Log.WriteLine(LogType.NetworkStream, this, "Created controller {0}", RuntimeHelpers.GetHashCode(currentAsyncProcess));
-                    IAsyncResult iasres = readStream.BeginRead(buffer, 0, cnt, OnRead, currentAsyncProcess);
-                    Log.WriteLine(LogType.NetworkStream, this, "BeginRead returned async {0}", RuntimeHelpers.GetHashCode(iasres));
+                    IAsyncResult asyncResult = readStream.BeginRead(buffer, 0, cnt, OnRead, currentAsyncProcess);
+                    Log.WriteLine(LogType.NetworkStream, this, "BeginRead returned async {0}", RuntimeHelpers.GetHashCode(asyncResult));
                 }
                 catch (WebException exc)
                 {
