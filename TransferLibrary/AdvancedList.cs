@@ -184,9 +184,9 @@ namespace TransferLibrary
         {
             // The value must be a T; it is wrapped as a new row. The returned position comes from
             // a linear search of the list.
-            var n = new AdvancedRow<T>((T)value, true);
-            Add(n);
-            return data.IndexOf(n);
+            var row = new AdvancedRow<T>((T)value, true);
+            Add(row);
+            return data.IndexOf(row);
         }
 
         public bool Contains(object value)
@@ -366,9 +366,9 @@ namespace TransferLibrary
         {
             // The factory passed to the constructor supplies the blank item; rows made here and
             // through Add(object) are marked new, so cancelling their edit removes them.
-            var n = new AdvancedRow<T>(createItem(), true);
-            Add(n);
-            return n;
+            var row = new AdvancedRow<T>(createItem(), true);
+            Add(row);
+            return row;
         }
         public void AddNewInner(AdvancedRow<T> item)
         {
@@ -535,12 +535,12 @@ namespace TransferLibrary
             {
                 if (Setter == null) throw new NotImplementedException();
                 // No PropertyInfo is passed because a computed field has no backing property.
-                var v = new PropertyChangeArgs(component, null);
-                OnPropertyChanging(v);
+                var args = new PropertyChangeArgs(component, null);
+                OnPropertyChanging(args);
                 // The value must be exactly a TValue or convertible by cast; otherwise the cast
                 // throws after PropertyChanging has already fired.
                 Setter(((AdvancedRow<T>)component).Component, (TValue)value);
-                OnPropertyChanged(v);
+                OnPropertyChanged(args);
             }
             public override bool ShouldSerializeValue(object component) { throw new NotImplementedException(); }
         }
@@ -561,14 +561,14 @@ namespace TransferLibrary
             public override void ResetValue(object component) { throw new NotSupportedException(); }
             public override void SetValue(object component, object value)
             {
-                var v = new PropertyChangeArgs(component, propertyInfo);
-                OnPropertyChanging(v);
-                var c = ((AdvancedRow<T>)component);
-                propertyInfo.SetValue(c.Component, value, null);
+                var args = new PropertyChangeArgs(component, propertyInfo);
+                OnPropertyChanging(args);
+                var row = ((AdvancedRow<T>)component);
+                propertyInfo.SetValue(row.Component, value, null);
                 // The row raises its own change notice between the write and the descriptor's
                 // PropertyChanged, which in turn drives the list's ItemChanged event.
-                c.InvokePropertyChanged(new PropertyChangedEventArgs(propertyInfo.Name));
-                OnPropertyChanged(v);
+                row.InvokePropertyChanged(new PropertyChangedEventArgs(propertyInfo.Name));
+                OnPropertyChanged(args);
             }
             public override bool ShouldSerializeValue(object component) { throw new NotImplementedException(); }
             public override Type ComponentType { get { return typeof(T); } }
