@@ -194,7 +194,7 @@ namespace TransferLibrary
             foreach (var i in this)
             {
                 // Compares references against the row objects, so passing a bare T never matches.
-                if ((object)i == value) return true;
+                if (i == value) return true;
             }
             return false;
         }
