@@ -73,7 +73,7 @@ namespace TransferLibrary
                 if (dataDemanded > dataLimit)
                 {
                     // Calculate how much we should wait and how much do we actually need
-                    var overuse = (double)dataDemanded / (double)dataLimit; // Exceeded of limit by this (decimal) multiple
+                    var overuse = (double)dataDemanded / dataLimit; // Exceeded of limit by this (decimal) multiple
                     // Example: limit 5000, demanded 10000 gives overuse 2 and 0.2 s to compensate.
                     // If the checkpoint is 0.05 s ahead, 0.05 s of the window has passed, so the
                     // wait is 0.15 s.
