@@ -173,8 +173,8 @@ namespace TransferLibrary
             /// </summary>
             public string GetHttpHeader(Uri uri)
             {
-                var body = Stream != null ? BodyLength : null;
-                return BuildHeader(uri ?? Uri, Method, body, null, false);
+                var contentLength = Stream != null ? BodyLength : null;
+                return BuildHeader(uri ?? Uri, Method, contentLength, null, false);
             }
 
             /// <summary>
