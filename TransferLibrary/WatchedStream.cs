@@ -99,8 +99,8 @@ namespace TransferLibrary
         /// Runs reads on a thread of their own, as a read may wait long (speed limit, network); a
         /// read begun from a read's callback runs next on the same thread. Stream's own BeginRead
         /// runs them on the pool, where a read begun from the callback stays queued on that pool
-        /// thread: each running part kept a pool thread for good, and the pool's other work
-        /// (connecting, checkpoint passes) waited until the parts ended.
+        /// thread: each running part would keep a pool thread for good, and the pool's other work
+        /// (connecting, checkpoint passes) would wait until the parts ended.
         /// </summary>
         public override IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
