@@ -82,10 +82,9 @@ namespace TranferManager
                 // A cancelled check has no result to read; cancelBtn_Click has already closed the
                 // dialog.
                 if (e.Cancelled)
-                {
+                    return;
 
-                }
-                else if (e.Error != null)
+                if (e.Error != null)
                 {
                     MessageBox.Show(string.Format(Resources.UpdateError, e.Error.Message));
                     DialogResult = DialogResult.Cancel;
